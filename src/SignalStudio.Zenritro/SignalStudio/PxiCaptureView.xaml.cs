@@ -1,0 +1,14 @@
+namespace SignalStudio.Hardware.Capture
+{
+    /// <summary>
+    /// Interaction logic for PxiCaptureView.xaml
+    /// </summary>
+    public partial class PxiCaptureView
+    {
+        public PxiCaptureView()
+            : base()
+        {
+            InitializeComponent();
+        }
+    }
+}
