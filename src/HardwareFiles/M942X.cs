@@ -107,6 +107,7 @@ namespace SignalStudio.PxiInstruments
                     {
                         connect(instrumentAddress, referenceModuleAddress, log);
                         IsConnected = true;
+                        isClosed = false;
                     }
                     catch (Exception e)
                     {
@@ -338,6 +339,7 @@ namespace SignalStudio.PxiInstruments
                 {
                     close();
                     isConnected = false;
+                    isClosed = true;
                 }
                 catch (Exception)
                 {
@@ -750,7 +752,7 @@ namespace SignalStudio.PxiInstruments
         /// </summary>
         public static void RemoveFiles(string directory)
         {
-            if (!isClosed)
+            if (isClosed)
                 return;
             try
             {
@@ -1745,7 +1747,7 @@ namespace SignalStudio.PxiInstruments
             {
                 Sem.WaitOne();
                 ktM9420.Receiver2.RF2.IFFilterAutoSetting = true;
-                BW = ktM9420.Receiver2.RF2.IFFilterBandwidth;
+                BW = (double)ktM9420.Receiver2.RF2.IFFilterBandwidth;
 
                 // Setup fft based spectrum measurement
                 ktM9420.AcquisitionMode = KtM9420AcquisitionModeEnum.KtM9420AcquisitionModeFFT;

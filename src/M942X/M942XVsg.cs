@@ -103,6 +103,7 @@ namespace SignalStudio.PxiInstruments
         public bool SelectWaveform(string fileName)
         {
             M942X.SelectWaveform(fileName);
+            selectedFileName = fileName;
             return true;
         }
         public void Download(string pcFileName, string instrumentFileName)

@@ -9,8 +9,7 @@ namespace Keysight.KtM9420.Interop {
     /// The interface for interacting with the modular receiver.
     /// </summary>
     [System.Runtime.InteropServices.GuidAttribute("DE288228-E708-4D93-B509-F0C72B0E03A2")]
-    [System.Runtime.InteropServices.InterfaceTypeAttribute(System.Runtime.InteropServices.ComInterfaceType.InterfaceIsIUnknown)]
-    [System.Runtime.InteropServices.TypeIdentifierAttribute()]
+    [System.Runtime.InteropServices.InterfaceTypeAttribute(global::System.Runtime.InteropServices.ComInterfaceType.InterfaceIsIUnknown)]
     [System.Runtime.InteropServices.ComImportAttribute()]
     public interface IKtM9420Ex2 : Keysight.KtM9420.Interop.IKtM9420Ex, Keysight.KtM9420.Interop.IKtM9420, Ivi.Driver.Interop.IIviDriver {
         
@@ -18,7 +17,7 @@ namespace Keysight.KtM9420.Interop {
         /// Retrieves the utility interface that returns current status of the instrument.
         /// </summary>
         Ivi.Driver.Interop.IIviDriverUtility Utility {
-            [return: System.Runtime.InteropServices.MarshalAsAttribute(System.Runtime.InteropServices.UnmanagedType.Interface)]
+            [return: System.Runtime.InteropServices.MarshalAsAttribute(global::System.Runtime.InteropServices.UnmanagedType.Interface)]
             get;
         }
         
@@ -29,7 +28,7 @@ namespace Keysight.KtM9420.Interop {
         /// <param name="IdQuery">Tells if there is an Instrument ID Query to the device</param>
         /// <param name="Reset">Specifies whether to reset the device upon initialization</param>
         /// <param name="OptionString">Vendor Option String</param>
-        void Initialize([System.Runtime.InteropServices.InAttribute()] [System.Runtime.InteropServices.MarshalAsAttribute(System.Runtime.InteropServices.UnmanagedType.BStr)] string ResourceName, [System.Runtime.InteropServices.InAttribute()] bool IdQuery, [System.Runtime.InteropServices.InAttribute()] bool Reset, [System.Runtime.InteropServices.InAttribute()] [System.Runtime.InteropServices.OptionalAttribute()] [System.Runtime.InteropServices.MarshalAsAttribute(System.Runtime.InteropServices.UnmanagedType.BStr)] string OptionString);
+        void Initialize([System.Runtime.InteropServices.InAttribute()] [System.Runtime.InteropServices.MarshalAsAttribute(global::System.Runtime.InteropServices.UnmanagedType.BStr)] string ResourceName, [System.Runtime.InteropServices.InAttribute()] bool IdQuery, [System.Runtime.InteropServices.InAttribute()] bool Reset, [System.Runtime.InteropServices.InAttribute()] [System.Runtime.InteropServices.OptionalAttribute()] [System.Runtime.InteropServices.MarshalAsAttribute(global::System.Runtime.InteropServices.UnmanagedType.BStr)] string OptionString);
         
         /// <summary>
         /// Returns whether the instrument is currently initialized or not.
@@ -64,7 +63,7 @@ namespace Keysight.KtM9420.Interop {
         /// Gets IQ acquisition interface. Use it to read IQ data.
         /// </summary>
         Keysight.KtM9420.Interop.IKtM9420IQAcquisition IQAcquisition {
-            [return: System.Runtime.InteropServices.MarshalAsAttribute(System.Runtime.InteropServices.UnmanagedType.Interface)]
+            [return: System.Runtime.InteropServices.MarshalAsAttribute(global::System.Runtime.InteropServices.UnmanagedType.Interface)]
             get;
         }
         
@@ -72,7 +71,7 @@ namespace Keysight.KtM9420.Interop {
         /// Gets power vs time acquisition interface. Use it to read power vs time
         /// </summary>
         Keysight.KtM9420.Interop.IKtM9420PowerAcquisition PowerAcquisition {
-            [return: System.Runtime.InteropServices.MarshalAsAttribute(System.Runtime.InteropServices.UnmanagedType.Interface)]
+            [return: System.Runtime.InteropServices.MarshalAsAttribute(global::System.Runtime.InteropServices.UnmanagedType.Interface)]
             get;
         }
         
@@ -80,7 +79,7 @@ namespace Keysight.KtM9420.Interop {
         /// Gets FFT acquisition interface. Use it to read FFT data.
         /// </summary>
         Keysight.KtM9420.Interop.IKtM9420SpectrumAcquisition SpectrumAcquisition {
-            [return: System.Runtime.InteropServices.MarshalAsAttribute(System.Runtime.InteropServices.UnmanagedType.Interface)]
+            [return: System.Runtime.InteropServices.MarshalAsAttribute(global::System.Runtime.InteropServices.UnmanagedType.Interface)]
             get;
         }
         
@@ -97,7 +96,7 @@ namespace Keysight.KtM9420.Interop {
         /// Source interface
         /// </summary>
         Keysight.KtM9420.Interop.IKtM9420Source Source {
-            [return: System.Runtime.InteropServices.MarshalAsAttribute(System.Runtime.InteropServices.UnmanagedType.Interface)]
+            [return: System.Runtime.InteropServices.MarshalAsAttribute(global::System.Runtime.InteropServices.UnmanagedType.Interface)]
             get;
         }
         
@@ -105,7 +104,7 @@ namespace Keysight.KtM9420.Interop {
         /// Gets FFT acquisition interface. Use it to read FFT data. This interface is obsolete. Use SpectrumAcquisition instead.
         /// </summary>
         Keysight.KtM9420.Interop.IKtM9420FFTAcquisition FFTAcquisition {
-            [return: System.Runtime.InteropServices.MarshalAsAttribute(System.Runtime.InteropServices.UnmanagedType.Interface)]
+            [return: System.Runtime.InteropServices.MarshalAsAttribute(global::System.Runtime.InteropServices.UnmanagedType.Interface)]
             get;
         }
         
@@ -119,7 +118,7 @@ namespace Keysight.KtM9420.Interop {
         /// Retrieves the source child interface, which enables setting source-related parameters.
         /// </summary>
         Keysight.KtM9420.Interop.IKtM9420Source3 Source3 {
-            [return: System.Runtime.InteropServices.MarshalAsAttribute(System.Runtime.InteropServices.UnmanagedType.Interface)]
+            [return: System.Runtime.InteropServices.MarshalAsAttribute(global::System.Runtime.InteropServices.UnmanagedType.Interface)]
             get;
         }
         
@@ -128,7 +127,7 @@ namespace Keysight.KtM9420.Interop {
         /// in a receiver.
         /// </summary>
         Keysight.KtM9420.Interop.IKtM9420Receiver2 Receiver2 {
-            [return: System.Runtime.InteropServices.MarshalAsAttribute(System.Runtime.InteropServices.UnmanagedType.Interface)]
+            [return: System.Runtime.InteropServices.MarshalAsAttribute(global::System.Runtime.InteropServices.UnmanagedType.Interface)]
             get;
         }
     }
@@ -138,7 +137,6 @@ namespace Keysight.KtM9420.Interop {
     /// </summary>
     [System.Runtime.InteropServices.GuidAttribute("42D7FFC3-09A5-4A50-8912-8709D426CF47")]
     [System.Runtime.InteropServices.InterfaceTypeAttribute(System.Runtime.InteropServices.ComInterfaceType.InterfaceIsIUnknown)]
-    [System.Runtime.InteropServices.TypeIdentifierAttribute()]
     [System.Runtime.InteropServices.ComImportAttribute()]
     public interface IKtM9420FFTAcquisition {
         
@@ -194,7 +192,6 @@ namespace Keysight.KtM9420.Interop {
     /// </summary>
     [System.Runtime.InteropServices.GuidAttribute("0F439350-8238-4140-98AF-5F4EE49E4F62")]
     [System.Runtime.InteropServices.InterfaceTypeAttribute(System.Runtime.InteropServices.ComInterfaceType.InterfaceIsIUnknown)]
-    [System.Runtime.InteropServices.TypeIdentifierAttribute()]
     [System.Runtime.InteropServices.ComImportAttribute()]
     public interface IKtM9420IQAcquisition {
         
@@ -261,7 +258,6 @@ namespace Keysight.KtM9420.Interop {
     /// </summary>
     [System.Runtime.InteropServices.GuidAttribute("C548DCE4-0799-4FA4-B92E-9364B36F98FC")]
     [System.Runtime.InteropServices.InterfaceTypeAttribute(System.Runtime.InteropServices.ComInterfaceType.InterfaceIsIUnknown)]
-    [System.Runtime.InteropServices.TypeIdentifierAttribute()]
     [System.Runtime.InteropServices.ComImportAttribute()]
     public interface IKtM9420IQAcquisitionChannelFilter {
         
@@ -289,7 +285,6 @@ namespace Keysight.KtM9420.Interop {
     /// </summary>
     [System.Runtime.InteropServices.GuidAttribute("D43BC64F-EC25-4A1D-B4B5-23C9944BB678")]
     [System.Runtime.InteropServices.InterfaceTypeAttribute(System.Runtime.InteropServices.ComInterfaceType.InterfaceIsIUnknown)]
-    [System.Runtime.InteropServices.TypeIdentifierAttribute()]
     [System.Runtime.InteropServices.ComImportAttribute()]
     public interface IKtM9420IQAcquisitionLimits {
         
@@ -313,7 +308,6 @@ namespace Keysight.KtM9420.Interop {
     /// </summary>
     [System.Runtime.InteropServices.GuidAttribute("AD9BE2A6-FD99-47D6-9670-C694D384220E")]
     [System.Runtime.InteropServices.InterfaceTypeAttribute(System.Runtime.InteropServices.ComInterfaceType.InterfaceIsIUnknown)]
-    [System.Runtime.InteropServices.TypeIdentifierAttribute()]
     [System.Runtime.InteropServices.ComImportAttribute()]
     public interface IKtM9420PowerAcquisitionLimits {
         
@@ -330,7 +324,6 @@ namespace Keysight.KtM9420.Interop {
     /// </summary>
     [System.Runtime.InteropServices.GuidAttribute("06B3D95E-44C5-4750-A183-6640BE05AE6F")]
     [System.Runtime.InteropServices.InterfaceTypeAttribute(System.Runtime.InteropServices.ComInterfaceType.InterfaceIsIUnknown)]
-    [System.Runtime.InteropServices.TypeIdentifierAttribute()]
     [System.Runtime.InteropServices.ComImportAttribute()]
     public interface IKtM9420Receiver2 : Keysight.KtM9420.Interop.IKtM9420Receiver {
         
@@ -369,7 +362,6 @@ namespace Keysight.KtM9420.Interop {
     /// </summary>
     [System.Runtime.InteropServices.GuidAttribute("1E9D29EE-C033-491E-836E-4BCD9C84CE0C")]
     [System.Runtime.InteropServices.InterfaceTypeAttribute(System.Runtime.InteropServices.ComInterfaceType.InterfaceIsIUnknown)]
-    [System.Runtime.InteropServices.TypeIdentifierAttribute()]
     [System.Runtime.InteropServices.ComImportAttribute()]
     public interface IKtM9420ReceiverRF2 : Keysight.KtM9420.Interop.IKtM9420ReceiverRF {
         
@@ -441,7 +433,6 @@ namespace Keysight.KtM9420.Interop {
     /// </summary>
     [System.Runtime.InteropServices.GuidAttribute("0EF6A5B7-44E5-4032-9697-87B54A2B55DA")]
     [System.Runtime.InteropServices.InterfaceTypeAttribute(System.Runtime.InteropServices.ComInterfaceType.InterfaceIsIUnknown)]
-    [System.Runtime.InteropServices.TypeIdentifierAttribute()]
     [System.Runtime.InteropServices.ComImportAttribute()]
     public interface IKtM9420ReceiverRFLimits {
         
@@ -465,7 +456,6 @@ namespace Keysight.KtM9420.Interop {
     /// </summary>
     [System.Runtime.InteropServices.GuidAttribute("B0A69854-FFA9-40D8-86BC-2A224561B76C")]
     [System.Runtime.InteropServices.InterfaceTypeAttribute(System.Runtime.InteropServices.ComInterfaceType.InterfaceIsIUnknown)]
-    [System.Runtime.InteropServices.TypeIdentifierAttribute()]
     [System.Runtime.InteropServices.ComImportAttribute()]
     public interface IKtM9420ReceiverTriggers2 : Keysight.KtM9420.Interop.IKtM9420ReceiverTriggers {
         
@@ -491,7 +481,6 @@ namespace Keysight.KtM9420.Interop {
     /// </summary>
     [System.Runtime.InteropServices.GuidAttribute("93B659DF-A7EC-4341-B236-2FC47421BF03")]
     [System.Runtime.InteropServices.InterfaceTypeAttribute(System.Runtime.InteropServices.ComInterfaceType.InterfaceIsIUnknown)]
-    [System.Runtime.InteropServices.TypeIdentifierAttribute()]
     [System.Runtime.InteropServices.ComImportAttribute()]
     public interface IKtM9420ReceiverTriggersAcquisitionTrigger {
         
@@ -538,7 +527,6 @@ namespace Keysight.KtM9420.Interop {
     /// </summary>
     [System.Runtime.InteropServices.GuidAttribute("0C47DD2D-20A6-4CA4-B501-E0EB0917EEAB")]
     [System.Runtime.InteropServices.InterfaceTypeAttribute(System.Runtime.InteropServices.ComInterfaceType.InterfaceIsIUnknown)]
-    [System.Runtime.InteropServices.TypeIdentifierAttribute()]
     [System.Runtime.InteropServices.ComImportAttribute()]
     public interface IKtM9420ReceiverTriggersExternalTrigger2 : Keysight.KtM9420.Interop.IKtM9420ReceiverTriggersExternalTrigger {
         
@@ -602,7 +590,6 @@ namespace Keysight.KtM9420.Interop {
     /// </summary>
     [System.Runtime.InteropServices.GuidAttribute("B71E5AE0-6127-47C0-A307-D9E3661024B1")]
     [System.Runtime.InteropServices.InterfaceTypeAttribute(System.Runtime.InteropServices.ComInterfaceType.InterfaceIsIUnknown)]
-    [System.Runtime.InteropServices.TypeIdentifierAttribute()]
     [System.Runtime.InteropServices.ComImportAttribute()]
     public interface IKtM9420Source {
         
@@ -636,7 +623,6 @@ namespace Keysight.KtM9420.Interop {
     /// </summary>
     [System.Runtime.InteropServices.GuidAttribute("8192C4D6-7B43-407D-A256-B870A2F343B0")]
     [System.Runtime.InteropServices.InterfaceTypeAttribute(System.Runtime.InteropServices.ComInterfaceType.InterfaceIsIUnknown)]
-    [System.Runtime.InteropServices.TypeIdentifierAttribute()]
     [System.Runtime.InteropServices.ComImportAttribute()]
     public interface IKtM9420SourceModulation3 : Keysight.KtM9420.Interop.IKtM9420SourceModulation2, Keysight.KtM9420.Interop.IKtM9420SourceModulation {
         
@@ -723,7 +709,6 @@ namespace Keysight.KtM9420.Interop {
     /// </summary>
     [System.Runtime.InteropServices.GuidAttribute("692050BA-A9C5-41D9-ABE2-78C1514375A2")]
     [System.Runtime.InteropServices.InterfaceTypeAttribute(System.Runtime.InteropServices.ComInterfaceType.InterfaceIsIUnknown)]
-    [System.Runtime.InteropServices.TypeIdentifierAttribute()]
     [System.Runtime.InteropServices.ComImportAttribute()]
     public interface IKtM9420SourceRF {
         
@@ -774,7 +759,6 @@ namespace Keysight.KtM9420.Interop {
     /// </summary>
     [System.Runtime.InteropServices.GuidAttribute("D66ED34F-A1D4-4966-9BBA-825E17D8DA24")]
     [System.Runtime.InteropServices.InterfaceTypeAttribute(System.Runtime.InteropServices.ComInterfaceType.InterfaceIsIUnknown)]
-    [System.Runtime.InteropServices.TypeIdentifierAttribute()]
     [System.Runtime.InteropServices.ComImportAttribute()]
     public interface IKtM9420SourceRFLimits {
         
@@ -798,7 +782,6 @@ namespace Keysight.KtM9420.Interop {
     /// </summary>
     [System.Runtime.InteropServices.GuidAttribute("62FB29CD-4B36-41A1-9D4F-C4045CF8E014")]
     [System.Runtime.InteropServices.InterfaceTypeAttribute(System.Runtime.InteropServices.ComInterfaceType.InterfaceIsIUnknown)]
-    [System.Runtime.InteropServices.TypeIdentifierAttribute()]
     [System.Runtime.InteropServices.ComImportAttribute()]
     public interface IKtM9420SourceTigger {
         
@@ -832,7 +815,6 @@ namespace Keysight.KtM9420.Interop {
     /// </summary>
     [System.Runtime.InteropServices.GuidAttribute("4EB235B2-32E5-44CF-83C3-C0B1E1055EE3")]
     [System.Runtime.InteropServices.InterfaceTypeAttribute(System.Runtime.InteropServices.ComInterfaceType.InterfaceIsIUnknown)]
-    [System.Runtime.InteropServices.TypeIdentifierAttribute()]
     [System.Runtime.InteropServices.ComImportAttribute()]
     public interface IKtM9420SourceTiggerSynchronizationOutputTrigger {
         
@@ -905,7 +887,6 @@ namespace Keysight.KtM9420.Interop {
     /// </summary>
     [System.Runtime.InteropServices.GuidAttribute("FEA9D9B9-F66E-42E8-9D94-7259ECC4C26D")]
     [System.Runtime.InteropServices.InterfaceTypeAttribute(System.Runtime.InteropServices.ComInterfaceType.InterfaceIsIUnknown)]
-    [System.Runtime.InteropServices.TypeIdentifierAttribute()]
     [System.Runtime.InteropServices.ComImportAttribute()]
     public interface IKtM9420SourceTiggerSynchronizationOutputTrigger2 {
         
@@ -969,7 +950,6 @@ namespace Keysight.KtM9420.Interop {
     /// </summary>
     [System.Runtime.InteropServices.GuidAttribute("E65B2AAF-5D2C-4324-BE0F-AB9A022BE3E6")]
     [System.Runtime.InteropServices.InterfaceTypeAttribute(System.Runtime.InteropServices.ComInterfaceType.InterfaceIsIUnknown)]
-    [System.Runtime.InteropServices.TypeIdentifierAttribute()]
     [System.Runtime.InteropServices.ComImportAttribute()]
     public interface IKtM9420SourceTiggerSynchronizationOutputTrigger3 {
         
@@ -1033,7 +1013,6 @@ namespace Keysight.KtM9420.Interop {
     /// </summary>
     [System.Runtime.InteropServices.GuidAttribute("AE44ACBF-3694-4033-BE7F-1D6F59BDD176")]
     [System.Runtime.InteropServices.InterfaceTypeAttribute(System.Runtime.InteropServices.ComInterfaceType.InterfaceIsIUnknown)]
-    [System.Runtime.InteropServices.TypeIdentifierAttribute()]
     [System.Runtime.InteropServices.ComImportAttribute()]
     public interface IKtM9420SpectrumAcquisition {
         
@@ -1051,7 +1030,6 @@ namespace Keysight.KtM9420.Interop {
     /// </summary>
     [System.Runtime.InteropServices.GuidAttribute("92EDE26D-8184-449C-AE4F-383B6A7B6CF6")]
     [System.Runtime.InteropServices.InterfaceTypeAttribute(System.Runtime.InteropServices.ComInterfaceType.InterfaceIsIUnknown)]
-    [System.Runtime.InteropServices.TypeIdentifierAttribute()]
     [System.Runtime.InteropServices.ComImportAttribute()]
     public interface IKtM9420SpectrumAcquisitionLimits {
         
@@ -1068,7 +1046,6 @@ namespace Keysight.KtM9420.Interop {
     /// </summary>
     [System.Runtime.InteropServices.GuidAttribute("41798245-B5BC-4D5B-958C-367F138D23AE")]
     [System.Runtime.InteropServices.InterfaceTypeAttribute(System.Runtime.InteropServices.ComInterfaceType.InterfaceIsIUnknown)]
-    [System.Runtime.InteropServices.TypeIdentifierAttribute()]
     [System.Runtime.InteropServices.ComImportAttribute()]
     public interface IKtM9420System {
         

@@ -976,7 +976,7 @@ namespace SignalStudio.PxiInstruments
 
         public string QuerySelectedFileName()
         {
-            return selectedFileName;
+            return CurrentPlayingFile;
         }
 
         public bool RFOutputEnabled

@@ -3,8 +3,7 @@ using System.Runtime.InteropServices;
 using Ivi.Driver.Interop;
 
 namespace Agilent.AgM9391.Interop {
-    [TypeIdentifier("F8B11264-F777-4168-B721-A3ACDCC04985", "Agilent.AgM9391.Interop.AgM9391TriggerTimeoutModeEnum"),
-     Guid("25600EF7-AF00-458C-B297-BAD0F3593DD7")]
+    [Guid("25600EF7-AF00-458C-B297-BAD0F3593DD7")]
     public enum AgM9391TriggerTimeoutModeEnum {
         AgM9391TriggerTimeoutModeWaitInfinite = 0,
         AgM9391TriggerTimeoutModeTimeoutAbort = 1,
@@ -17,7 +16,6 @@ namespace Agilent.AgM9391.Interop {
     // interface hierarchy to be injected onto the object.
     [ComImport, 
      Guid("6B0B8B9F-3ECB-4CCE-B493-66EC115EF2DE"),
-     TypeIdentifier,
      InterfaceType(ComInterfaceType.InterfaceIsIUnknown)]
     public interface IAgM9391Ex2 : IAgM9391Ex, IAgM9391, Ivi.Driver.Interop.IIviDriver {
         new Ivi.Driver.Interop.IIviDriverIdentity Identity
@@ -125,7 +123,6 @@ namespace Agilent.AgM9391.Interop {
         
     [ComImport, 
      Guid("4FDC7DB5-F232-429F-B381-516FFEBCA6D1"),
-     TypeIdentifier,
      InterfaceType(ComInterfaceType.InterfaceIsIUnknown)]
     public interface IAgM9391Modules {
         IAgM9391ModulesReference Reference
@@ -143,7 +140,6 @@ namespace Agilent.AgM9391.Interop {
 
     [ComImport, 
      Guid("C4644EED-4705-4FA7-805A-B1A6647E43E8"),
-     TypeIdentifier,
      InterfaceType(ComInterfaceType.InterfaceIsIUnknown)]
     public interface IAgM9391ModulesReference {
         Boolean Locked
@@ -175,7 +171,6 @@ namespace Agilent.AgM9391.Interop {
 
     [ComImport, 
      Guid("FDE917CC-F77E-40B3-AAA4-48485C8F96A9"),
-     TypeIdentifier,
      InterfaceType(ComInterfaceType.InterfaceIsIUnknown)]
     public interface IAgM9391ModulesDownconverter {
         AgM9391PreamplifierModesEnum PreamplifierMode
@@ -188,7 +183,6 @@ namespace Agilent.AgM9391.Interop {
 
     [ComImport, 
      Guid("DC4240C7-1EA5-4F6F-BD77-C3BC10BF0C7B"),
-     TypeIdentifier,
      InterfaceType(ComInterfaceType.InterfaceIsIUnknown)]
     public interface IAgM9391RF {
         Agilent.AgM9391.Interop.IAgM9391RFLimits Limits
@@ -235,7 +229,6 @@ namespace Agilent.AgM9391.Interop {
 
     [ComImport, 
      Guid("FAD25FA6-49D4-4DCC-BAAE-0553A96D2569"),
-     TypeIdentifier,
      InterfaceType(ComInterfaceType.InterfaceIsIUnknown)]
     public interface IAgM9391Triggers {
         IAgM9391TriggersAcquisitionTrigger AcquisitionTrigger
@@ -253,7 +246,6 @@ namespace Agilent.AgM9391.Interop {
 
     [ComImport, 
      Guid("43CF3686-3013-4833-BEB0-DFCA85DD46B7"),
-     TypeIdentifier,
      InterfaceType(ComInterfaceType.InterfaceIsIUnknown)]
     public interface IAgM9391TriggersAcquisitionTrigger {
         Agilent.AgM9391.Interop.AgM9391AcquisitionTriggerModeEnum Mode
@@ -287,7 +279,6 @@ namespace Agilent.AgM9391.Interop {
 
     [ComImport, 
      Guid("2214A2E4-3896-4D7E-B843-5BA10AB88C67"),
-     TypeIdentifier,
      InterfaceType(ComInterfaceType.InterfaceIsIUnknown)]
     public interface IAgM9391TriggersExternalTrigger {
         Double Level
@@ -321,7 +312,6 @@ namespace Agilent.AgM9391.Interop {
 
     [ComImport, 
      Guid("83555B65-AE9F-47C2-819F-D5A2930A43E9"),
-     TypeIdentifier,
      InterfaceType(ComInterfaceType.InterfaceIsIUnknown)]
     public interface IAgM9391PowerAcquisitionLimits {
         void Bandwidth(
@@ -339,7 +329,6 @@ namespace Agilent.AgM9391.Interop {
 
     [ComImport, 
      Guid("E94EC7E4-EF5C-4824-B6FF-37904767B4E9"),
-     TypeIdentifier,
      InterfaceType(ComInterfaceType.InterfaceIsIUnknown)]
     public interface IAgM9391PowerAcquisition {
         void ReadPower(
@@ -371,7 +360,6 @@ namespace Agilent.AgM9391.Interop {
 
     [ComImport, 
      Guid("7766A701-3F5B-4365-AA3A-6B3B1C36F8BF"),
-     TypeIdentifier,
      InterfaceType(ComInterfaceType.InterfaceIsIUnknown)]
     public interface IAgM9391RFLimits {
         void Frequency(
@@ -391,7 +379,6 @@ namespace Agilent.AgM9391.Interop {
 
     [ComImport, 
      Guid("0CED4568-9839-4E44-9BE3-2C4A435FC478"),
-     TypeIdentifier,
      InterfaceType(ComInterfaceType.InterfaceIsIUnknown)]
     public interface IAgM9391SpectrumAcquisitionLimits {
         void Span(
@@ -401,7 +388,6 @@ namespace Agilent.AgM9391.Interop {
 
     [ComImport, 
      Guid("FF9B76D9-85CA-4975-A9C3-CF9212A975FD"),
-     TypeIdentifier,
      InterfaceType(ComInterfaceType.InterfaceIsIUnknown)]
     public interface IAgM9391SpectrumAcquisition {
         Agilent.AgM9391.Interop.IAgM9391SpectrumAcquisitionLimits Limits
@@ -413,7 +399,6 @@ namespace Agilent.AgM9391.Interop {
 
     [ComImport, 
      Guid("E7B3C451-8155-425D-96D9-B1F0805F770E"),
-     TypeIdentifier,
      InterfaceType(ComInterfaceType.InterfaceIsIUnknown)]
     public interface IAgM9391IQAcquisition {
         void ReadIQData(
@@ -460,7 +445,6 @@ namespace Agilent.AgM9391.Interop {
 
     [ComImport, 
      Guid("66E8FE99-12EF-4BE9-9523-9B34264AD45E"),
-     TypeIdentifier,
      InterfaceType(ComInterfaceType.InterfaceIsIUnknown)]
     public interface IAgM9391IQAcquisitionLimits {
         void SampleRate(
@@ -478,7 +462,6 @@ namespace Agilent.AgM9391.Interop {
 
     [ComImport, 
      Guid("23520660-E84A-4A4E-8A69-6C2807FB2785"),
-     TypeIdentifier,
      InterfaceType(ComInterfaceType.InterfaceIsIUnknown)]
     public interface IAgM9391IQAcquisitionChannelFilter {
         Double Bandwidth
@@ -498,7 +481,6 @@ namespace Agilent.AgM9391.Interop {
 
     [ComImport, 
      Guid("1FD9BB27-5F7D-4607-AABD-4F22B087077B"),
-     TypeIdentifier,
      InterfaceType(ComInterfaceType.InterfaceIsIUnknown)]
     public interface IAgM9391SystemLicensing {
         string InstalledLicenses
@@ -510,7 +492,6 @@ namespace Agilent.AgM9391.Interop {
 
     [ComImport, 
      Guid("56A4032B-BCC7-4178-94F9-BC32DD4BEB42"),
-     TypeIdentifier,
      InterfaceType(ComInterfaceType.InterfaceIsIUnknown)]
     public interface IAgM9391System {
         string SerialNumber
@@ -534,7 +515,6 @@ namespace Agilent.AgM9391.Interop {
 
     [ComImport, 
      Guid("C75675BF-7956-4113-B6C1-9306EE766AE3"),
-     TypeIdentifier,
      InterfaceType(ComInterfaceType.InterfaceIsIUnknown)]
     public interface IAgM9391ExFFTAcquisition {
         void Configure(
@@ -578,7 +558,6 @@ namespace Agilent.AgM9391.Interop {
 
     [ComImport, 
      Guid("C59459B6-C11F-42E4-BB28-8F0C6E585A9B"),
-     TypeIdentifier,
      InterfaceType(ComInterfaceType.InterfaceIsIUnknown)]
     public interface IAgM9391ExMultiChannelSync
     {
@@ -587,8 +566,7 @@ namespace Agilent.AgM9391.Interop {
 }
 namespace Agilent.AgM9393.Interop {
     // Enums
-    [TypeIdentifier("8E22FEE1-02B9-48E9-9857-6072C2F7206F", "Agilent.AgM9393.Interop.AgM9393AcquisitionModeEnum"),
-     Guid("0D7A3136-62EE-4D2F-BF87-33BB6B7A78D3")]
+    [Guid("0D7A3136-62EE-4D2F-BF87-33BB6B7A78D3")]
     public enum AgM9393AcquisitionModeEnum {
         AgM9393AcquisitionModeIQ = 0,
         AgM9393AcquisitionModeSpectrum = 1,
@@ -597,8 +575,7 @@ namespace Agilent.AgM9393.Interop {
         AgM9393AcquisitionModeSteppedSpectrum = 4,
     }
 
-    [TypeIdentifier("8E22FEE1-02B9-48E9-9857-6072C2F7206F", "Agilent.AgM9393.Interop.AgM9393AcquisitionTriggerModeEnum"),
-     Guid("F12A58FA-64A9-4602-B489-7CB3E272148E")]
+    [Guid("F12A58FA-64A9-4602-B489-7CB3E272148E")]
     public enum AgM9393AcquisitionTriggerModeEnum {
         AgM9393AcquisitionTriggerModeImmediate = 0,
         AgM9393AcquisitionTriggerModeExternal = 1,
@@ -609,8 +586,7 @@ namespace Agilent.AgM9393.Interop {
         AgM9393AcquisitionTriggerModeWidebandBurst = 6,
     }
 
-    [TypeIdentifier("8E22FEE1-02B9-48E9-9857-6072C2F7206F", "Agilent.AgM9393.Interop.AgM9393ChannelFilterShapeEnum"),
-     Guid("4650077D-9999-495C-A215-41F6D56F7943")]
+    [Guid("4650077D-9999-495C-A215-41F6D56F7943")]
     public enum AgM9393ChannelFilterShapeEnum {
         AgM9393ChannelFilterShapeNone = 0,
         AgM9393ChannelFilterShapeRectangular = 1,
@@ -619,8 +595,7 @@ namespace Agilent.AgM9393.Interop {
         AgM9393ChannelFilterShapeRootRaisedCosine = 5,
     }
 
-    [TypeIdentifier("8E22FEE1-02B9-48E9-9857-6072C2F7206F", "Agilent.AgM9393.Interop.AgM9393ConversionEnum"),
-     Guid("C32E3F4E-EBD3-4C69-8B58-9257E7CF7CA9")]
+    [Guid("C32E3F4E-EBD3-4C69-8B58-9257E7CF7CA9")]
     public enum AgM9393ConversionEnum {
         AgM9393ConversionSingleHighSide = 0,
         AgM9393ConversionSingleLowSide = 1,
@@ -628,8 +603,7 @@ namespace Agilent.AgM9393.Interop {
         AgM9393ConversionAuto = 3,
     }
 
-    [TypeIdentifier("8E22FEE1-02B9-48E9-9857-6072C2F7206F", "Agilent.AgM9393.Interop.AgM9393FFTAcquisitionLengthEnum"),
-     Guid("CD1A004C-9513-49BC-ABC2-119F7B546239")]
+    [Guid("CD1A004C-9513-49BC-ABC2-119F7B546239")]
     public enum AgM9393FFTAcquisitionLengthEnum {
         AgM9393FFTAcquisitionLength_64 = 64,
         AgM9393FFTAcquisitionLength_128 = 128,
@@ -637,8 +611,7 @@ namespace Agilent.AgM9393.Interop {
         AgM9393FFTAcquisitionLength_512 = 512,
     }
 
-    [TypeIdentifier("8E22FEE1-02B9-48E9-9857-6072C2F7206F", "Agilent.AgM9393.Interop.AgM9393FFTWindowShapeEnum"),
-     Guid("923344E5-C515-4FB2-94DA-7AE505589DAD")]
+    [Guid("923344E5-C515-4FB2-94DA-7AE505589DAD")]
     public enum AgM9393FFTWindowShapeEnum {
         AgM9393FFTWindowShapeUniform = 0,
         AgM9393FFTWindowShapeHann = 1,
@@ -647,23 +620,20 @@ namespace Agilent.AgM9393.Interop {
         AgM9393FFTWindowShapeGaussian = 4,
     }
 
-    [TypeIdentifier("8E22FEE1-02B9-48E9-9857-6072C2F7206F", "Agilent.AgM9393.Interop.AgM9393IQUnitsEnum"),
-     Guid("EF2CA2E8-4B48-4C3C-AB56-B73D9E588705")]
+    [Guid("EF2CA2E8-4B48-4C3C-AB56-B73D9E588705")]
     public enum AgM9393IQUnitsEnum {
         AgM9393IQUnitsSquareRootMilliWatts = 0,
         AgM9393IQUnitsVoltsPeak = 1,
         AgM9393IQUnitsVolts = 2,
     }
 
-    [TypeIdentifier("8E22FEE1-02B9-48E9-9857-6072C2F7206F", "Agilent.AgM9393.Interop.AgM9393MemoryModeEnum"),
-     Guid("D795C3E8-5614-498D-8D79-6C0AAF83E32B")]
+    [Guid("D795C3E8-5614-498D-8D79-6C0AAF83E32B")]
     public enum AgM9393MemoryModeEnum {
         AgM9393MemoryModeNormal = 0,
         AgM9393MemoryModeLargeAcquisition = 1,
     }
 
-    [TypeIdentifier("8E22FEE1-02B9-48E9-9857-6072C2F7206F", "Agilent.AgM9393.Interop.AgM9393PowerUnitsEnum"),
-     Guid("C79CD679-2032-4857-8CB5-CAF1778B8851")]
+    [Guid("C79CD679-2032-4857-8CB5-CAF1778B8851")]
     public enum AgM9393PowerUnitsEnum {
         AgM9393PowerUnitsVoltsPeakSquared = 0,
         AgM9393PowerUnitsdBm = 1,
@@ -671,16 +641,14 @@ namespace Agilent.AgM9393.Interop {
         AgM9393PowerUnitsVoltsSquared = 3,
     }
 
-    [TypeIdentifier("8E22FEE1-02B9-48E9-9857-6072C2F7206F", "Agilent.AgM9393.Interop.AgM9393PreamplifierModesEnum"),
-     Guid("39BCBC69-6C78-4361-818F-0BDD41DF93CB")]
+    [Guid("39BCBC69-6C78-4361-818F-0BDD41DF93CB")]
     public enum AgM9393PreamplifierModesEnum {
         AgM9393PreamplifierModesAuto = 0,
         AgM9393PreamplifierModesOn = 1,
         AgM9393PreamplifierModesOff = 2,
     }
 
-    [TypeIdentifier("8E22FEE1-02B9-48E9-9857-6072C2F7206F", "Agilent.AgM9393.Interop.AgM9393SampleSizeEnum"),
-     Guid("927380D1-07B4-4D99-B807-71B52C17BC5A")]
+    [Guid("927380D1-07B4-4D99-B807-71B52C17BC5A")]
     public enum AgM9393SampleSizeEnum {
         AgM9393SampleSize32Bits = 0,
         AgM9393SampleSize64Bits = 1,

@@ -159,7 +159,7 @@ namespace SignalStudio.Hardware.Capture
             var progress = new ProgressViewModel()
             {
                 DisplayName = "Capture",
-                Action = x => { },
+                Action = x => { capdata = new PxiWaveformCapture(null, Model.Frequency, Model.TriggerSource, Model.TriggerDelay, Model.SampleRate, Model.RefPowerMode, Model.RefPower, Model.CaptureLength, Model.MirrorSpectrumEnabled).Capture(Model.Driver as ISignalAnalyzer); },
                 CancelAction = x => { },
                 CancelVisible = false,
             };

@@ -169,7 +169,7 @@ namespace SignalStudio.Hardware.Capture
             var vm = new ProgressViewModel
             {
                 DisplayName = "Capture",
-                Action = x => { },
+                Action = x => { var capture = this.CaptureModel.CreateIQCapture(); capture.Run(this.CaptureModel.Build(null)); iqData = capture.Output; },
                 CancelAction = x => { },
                 CancelVisible = false,
             };

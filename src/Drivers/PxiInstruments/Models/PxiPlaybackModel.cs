@@ -24,8 +24,9 @@ namespace SignalStudio.Hardware.Playback
                 var inst = this.SignalGeneratorModel.Driver as SignalStudio.PxiInstruments.M938X;
                 if (inst.IsConnected())
                 {
-                    inst.ArbEnabled = false;
+                    inst.ArbEnabled = value;
                 }
+                this.arbEnabled = value;
             }
         }
 

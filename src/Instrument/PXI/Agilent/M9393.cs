@@ -88,7 +88,7 @@ namespace SignalStudio.PxiInstruments
                     {
                         try
                         {
-                            agM9393 = (Agilent.AgM9393.Interop.AgM9393)Activator.CreateInstance(System.Type.GetTypeFromCLSID(new System.Guid("AC7CB8F1-4FB3-4436-819D-CD434F6633EF")));
+                            agM9393 = new Agilent.AgM9393.Interop.AgM9393();
                             ConnectM9393(instrumentAddress);
                         }
                         catch (Exception ex)
@@ -107,7 +107,7 @@ namespace SignalStudio.PxiInstruments
                 {
                     try
                     {
-                        agM9393 = (Agilent.AgM9393.Interop.AgM9393)Activator.CreateInstance(System.Type.GetTypeFromCLSID(new System.Guid("AC7CB8F1-4FB3-4436-819D-CD434F6633EF")));
+                        agM9393 = new Agilent.AgM9393.Interop.AgM9393();
                         ConnectM9393(instrumentAddress);
                     }
                     catch (Exception ex)

@@ -259,6 +259,25 @@ namespace SignalStudio.Hardware.Playback
                 });
             }
         }
+
+        /// <summary>
+        /// Download a MATLAB waveform variable.
+        /// </summary>
+        public void DownloadMatlabWaveform()
+        {
+            if (!CheckConnection())
+            {
+                return;
+            }
+
+            var dlg = new VariableBrowserViewModel(MatlabModel);
+            if (SignalStudio.Framework.Results.Loader.ShowDialog(dlg) == true && !string.IsNullOrWhiteSpace(dlg.VariableName))
+            {
+                var variableName = dlg.VariableName;
+                DoDownload(() => this.PlaybackModel.Download(MatlabModel.GetComplexArray(variableName), variableName));
+            }
+        }
+
         private void DoDownload(Action action)
         {
             var viewModel = new ProgressViewModel()
@@ -278,7 +297,7 @@ namespace SignalStudio.Hardware.Playback
         /// <returns>The value indicating whether it is connection is available.</returns>
         private bool CheckConnection()
         {
-            if (Connected)
+            if (!Connected)
             {
                 Connected = true;
             }
