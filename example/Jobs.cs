@@ -52,7 +52,7 @@ namespace Example
                     dynamic power = connection.SignalAnalyzer.MeasureIQWaveformPower(analyzer.SampleRate, analyzer.CaptureLength / analyzer.SampleRate);
                     return string.Format(CultureInfo.InvariantCulture, "power: {0:F2} dBm, PAPR {1:F2} dB", (double)power.average, (double)power.papr);
                 case "acp":
-                    var offsets = args.Dequeue().Split(',').ToDictionary(x => double.Parse(x, CultureInfo.InvariantCulture), x => 1e6);
+                    var offsets = args.Dequeue().Split(',').Select(x => x.Split(':')).ToDictionary(x => double.Parse(x[0], CultureInfo.InvariantCulture), x => double.Parse(x[1], CultureInfo.InvariantCulture));
                     var check = instrument.Driver.CheckAcpCapability(new AcpParameter { Offsets = offsets });
                     double span = 0, rbw = 0, sweepTime = 0, refPower = 0;
                     var result = new Dictionary<double, double>();
@@ -90,6 +90,7 @@ namespace Example
                 case "action":
                     var action = args.Dequeue();
                     var viewModel = capture != null ? capture.CreateViewModel() : playback.CreateViewModel();
+                    (viewModel as Caliburn.Micro.Screen)?.Activate();
                     viewModel.GetType().GetMethod(action).Invoke(viewModel, null);
                     return "invoked " + action;
                 default:

@@ -22,7 +22,7 @@ namespace Example
        Example capture|playback ""<display name>"" [Setting=value | step ...]
 Settings are the model's properties (Address, Frequency, SampleRate, CaptureLength, RefPowerMode, Amplitude,
 SampleClock, RFOutputEnabled, ArbEnabled, ...) or its instrument model's (ReferenceModuleAddress, ...).
-Steps run in order: connect, ranges, couple, capture <file>, power, acp <offset,...>, capability <rate> <bw> <samples>,
+Steps run in order: connect, ranges, couple, capture <file>, power, acp <offset:bandwidth,...>, capability <rate> <bw> <samples>,
 reference, play <file>, trig, et, remove, errors, options, action <name>, disconnect.";
 
         public static int Main(string[] args)
@@ -103,7 +103,7 @@ reference, play <file>, trig, et, remove, errors, options, action <name>, discon
         {
             object target = model;
             var property = model.GetType().GetProperty(name);
-            if (property == null)
+            if (property == null || !property.CanWrite)
             {
                 target = Jobs.Instrument(model);
                 property = target.GetType().GetProperty(name) ?? throw new ArgumentException("No setting named " + name);

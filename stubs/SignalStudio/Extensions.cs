@@ -27,10 +27,10 @@ namespace SignalStudio
             return text.Length <= maxLength ? text : text.Substring(0, maxLength);
         }
 
-        /// <summary>The comma-separated fields of the text, trimmed, without empty ones.</summary>
+        /// <summary>The comma-separated fields of the text, trimmed.</summary>
         public static string[] SplitByComma(this string text)
         {
-            return text.Split(',').Select(s => s.Trim()).Where(s => s.Length > 0).ToArray();
+            return text.Split(',').Select(s => s.Trim()).ToArray();
         }
     }
 }

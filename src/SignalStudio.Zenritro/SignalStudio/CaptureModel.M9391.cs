@@ -14,6 +14,7 @@ namespace SignalStudio.Hardware.Capture
 
             SignalAnalyzerModel.IdentitySetting.Init("Keysight, M9391A");
             this.SignalAnalyzerModel.Driver = new M9391();
+            this.SignalAnalyzerModel.Driver.Log = this.SignalAnalyzerModel.Get<Log>();
 
             this.SignalAnalyzerModel.AddressSetting.Editor = new PxiAddressEditor("AgM9391");
         }

@@ -15,6 +15,7 @@ namespace SignalStudio.Hardware.Capture
 
             SignalAnalyzerModel.IdentitySetting.Init("Keysight, M9393A");
             this.SignalAnalyzerModel.Driver = new M9393();
+            this.SignalAnalyzerModel.Driver.Log = this.SignalAnalyzerModel.Get<Log>();
 
             this.SignalAnalyzerModel.AddressSetting.Editor = new PxiAddressEditor("AgM9393");
         }
