@@ -33,7 +33,7 @@ namespace PxiSimulation
     }
 
     /// <summary>
-    /// The simulated PXI system, read from the file named by PXI_SIMULATION (default: pxi-system.txt beside this assembly).
+    /// The simulated PXI system, read from the file named by PXI_SIMULATION (default: pxi-system.txt beside this assembly, not its shadow copy).
     /// </summary>
     public static class SimulatedSystem
     {
@@ -45,7 +45,7 @@ namespace PxiSimulation
             {
                 var path = Environment.GetEnvironmentVariable(Variable);
                 return string.IsNullOrEmpty(path)
-                    ? System.IO.Path.Combine(System.IO.Path.GetDirectoryName(typeof(SimulatedSystem).Assembly.Location), "pxi-system.txt")
+                    ? System.IO.Path.Combine(System.IO.Path.GetDirectoryName(new Uri(typeof(SimulatedSystem).Assembly.CodeBase).LocalPath), "pxi-system.txt")
                     : path;
             }
         }

@@ -74,13 +74,10 @@ namespace SignalStudio
             return null;
         }
 
-        /// <summary>
-        /// The host service of type T: the one registered with the application this model belongs to,
-        /// else the process-wide default instance.
-        /// </summary>
+        /// <summary>The host service of type T (the application's one instance).</summary>
         public T Get<T>() where T : class, new()
         {
-            return Ancestor<ApplicationBase>()?.GetService<T>() ?? Singleton<T>.Instance;
+            return Singleton<T>.Instance;
         }
 
         /// <summary>Creates a setting named after the member the expression reads, e.g. x => x.SignalAnalyzerModel.</summary>
