@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using System.Threading;
 using SignalStudio;
 using SignalStudio.Engine;
 using SignalStudio.Hardware.Playback;
@@ -223,7 +224,8 @@ namespace PxiInstruments.Tests
             {
                 var viewModel = playback.CreateViewModel();
                 Assert.IsType<PxiPlaybackViewModel>(viewModel);
-                playback.Connect();
+                Host.Click(viewModel, "DownloadMatlabWaveform", "wave381");
+                Assert.True(SpinWait.SpinUntil(() => playback.IsConnected, 5000), "the first click connects");
                 Host.Click(viewModel, "DownloadMatlabWaveform", "wave381");
 
                 Assert.Equal("Keysight Technologies, M9381A, MY55100001, A.01.60", generator.Identity);
@@ -240,7 +242,7 @@ namespace PxiInstruments.Tests
         {
             var playback = Host.Playback(M9381, M9381Address);
 
-            Host.Click(playback.CreateViewModel(), "ToString");
+            ((Caliburn.Micro.Screen)playback.CreateViewModel()).Activate();
 
             Assert.Equal("Keysight, M9381A", Generator(playback).Identity);
         }
