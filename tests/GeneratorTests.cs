@@ -106,6 +106,26 @@ namespace PxiInstruments.Tests
             Assert.False(generator.ExternalReferenceEnabledSetting.Visible);
         }
 
+        [Fact]
+        public void M9381CoupleFollowsIqAdjustmentsAndTheReferenceModule()
+        {
+            var playback = Host.Playback(M9381, M9381Address);
+            var generator = Generator(playback);
+            try
+            {
+                playback.Connect();
+                generator.IQAdjustmentsEnabledSetting.Value = false;
+                playback.Couple(generator.FrequencySetting);
+
+                Assert.True(generator.IOffsetSetting.ReadOnly);
+                Assert.True(generator.ExternalReferenceEnabledSetting.Visible);
+            }
+            finally
+            {
+                generator.Driver.Close();
+            }
+        }
+
         [Theory]
         [InlineData(M9381, M9381Address, "tone381.csv")]
         [InlineData(Vxt, VxtAddress, "tonevxt.mat")]

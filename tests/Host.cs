@@ -18,9 +18,12 @@ namespace PxiInstruments.Tests
     {
         public static readonly ApplicationBase Application = new ApplicationBase();
 
+        /// <summary>The working folder of the tests.</summary>
+        public static readonly string Folder = Path.Combine(Path.GetTempPath(), "pxi-tests-" + Guid.NewGuid().ToString("N"));
+
         static Host()
         {
-            var folder = Path.Combine(Path.GetTempPath(), "pxi-tests-" + Guid.NewGuid().ToString("N"));
+            var folder = Folder;
             Directory.CreateDirectory(Path.Combine(folder, @"C:\Program Files\Agilent\licensing"));
             File.WriteAllText(Path.Combine(folder, @"C:\ProgramData\IVI Foundation\IVI\IviConfigurationStore.xml"),
 @"<?xml version=""1.0""?>
