@@ -26,12 +26,6 @@ namespace Caliburn.Micro
             OnActivate();
         }
 
-        /// <summary>Called by the conductor when the screen is hidden or closed.</summary>
-        public void Deactivate(bool close)
-        {
-            OnDeactivate(close);
-        }
-
         protected virtual void OnActivate()
         {
         }

@@ -121,8 +121,6 @@ namespace PxiSimulation
 
         public static double VoltsOf(double dBm) => Math.Sqrt(50 * Math.Pow(10, (dBm - 30) / 10));
 
-        public static double DbmOf(double meanSquareVolts) => 10 * Math.Log10(meanSquareVolts / 50) + 30;
-
         /// <summary>
         /// Interleaved I/Q of a tone at ToneOffset from the centre (plus a frequency offset), sampled at sampleRate,
         /// at the given level. An offset at or past Nyquist leaves only the noise floor.

@@ -82,12 +82,6 @@ namespace SignalStudio
         {
             validValues = values;
         }
-
-        /// <summary>The values recorded by ValidValues; empty when any value is allowed.</summary>
-        public T[] GetValidValues()
-        {
-            return validValues;
-        }
     }
 
     /// <summary>
