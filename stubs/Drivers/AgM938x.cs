@@ -1,7 +1,6 @@
 // Stand-in for the Keysight M9381A IVI-COM driver (Agilent.AgM938x.Interop) and a simulated M9381A module.
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
 using System.Runtime.InteropServices;
 using Ivi.Driver.Interop;
@@ -586,8 +585,8 @@ namespace Agilent.AgM938x.Interop
             public void UploadArbAgilentFile(string Name, string FileName)
             {
                 owner.session.Check();
-                var bytes = File.ReadAllBytes(FileName);
-                if (bytes.Length % 4 != 0)
+                var iq = WaveformFile.Read(FileName);
+                if (iq == null)
                 {
                     owner.session.AddError(-321, "Waveform file '" + FileName + "' does not hold whole I/Q pairs of 16-bit samples.");
                     return;
@@ -595,17 +594,11 @@ namespace Agilent.AgM938x.Interop
                 RemoveArb(Name);
                 long free = 0, total = 0, largest = 0;
                 CheckAvailableMemory(ref free, ref total, ref largest);
-                if (bytes.Length > largest)
+                if (iq.Length * 2 > largest)
                     throw new COMException("Not enough waveform memory for '" + Name + "'.", unchecked((int)0x80040E23));
 
-                long samples = bytes.Length / 4;
-                double sum = 0;
-                for (int i = 0; i < bytes.Length; i += 2)
-                {
-                    double value = (short)((bytes[i] << 8) | bytes[i + 1]) / 32767.0;
-                    sum += value * value;
-                }
-                double rms = samples == 0 ? 0 : Math.Sqrt(sum / samples);
+                long samples = iq.Length / 2;
+                double rms = WaveformFile.Rms(iq);
                 owner.Catalog[Name] = new ArbWaveform
                 {
                     Name = Name,

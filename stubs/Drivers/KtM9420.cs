@@ -779,7 +779,7 @@ namespace PxiSimulation
             IQ = iq;
             SampleRate = sampleRate;
             Scale = 1;
-            Rms = Math.Sqrt(iq.Sum(v => v * v) / (iq.Length / 2));
+            Rms = WaveformFile.Rms(iq);
         }
 
         public double[] IQ { get; }
@@ -835,15 +835,12 @@ namespace PxiSimulation
             session.Check();
             if (!File.Exists(FileName))
                 throw new COMException("Waveform file not found: " + FileName, VxtLimits.Failure);
-            var bytes = File.ReadAllBytes(FileName);
-            if (bytes.Length == 0 || bytes.Length % 4 != 0)
+            var iq = WaveformFile.Read(FileName);
+            if (iq == null || iq.Length == 0)
             {
                 session.AddError(-224, "Illegal parameter value; " + FileName + " does not hold whole I/Q sample pairs");
                 return;
             }
-            var iq = new double[bytes.Length / 2];
-            for (int i = 0; i < iq.Length; i++)
-                iq[i] = (short)((bytes[2 * i] << 8) | bytes[2 * i + 1]) / 32767.0;
             catalog[Reference] = new VxtWaveform(iq, limits.MaxSampleRate);
         }
 

@@ -140,5 +140,27 @@ namespace PxiSimulation
         }
     }
 
+    /// <summary>
+    /// The instrument waveform file the host exports and the simulated generators upload: interleaved big-endian
+    /// 16-bit I, Q pairs, no header, full scale 32767 = 1.0.
+    /// </summary>
+    public static class WaveformFile
+    {
+        /// <summary>The file's interleaved I/Q at full scale 1.0, or null when it does not hold whole I/Q pairs.</summary>
+        public static double[] Read(string fileName)
+        {
+            var bytes = File.ReadAllBytes(fileName);
+            if (bytes.Length % 4 != 0)
+                return null;
+            var iq = new double[bytes.Length / 2];
+            for (int i = 0; i < iq.Length; i++)
+                iq[i] = (short)((bytes[2 * i] << 8) | bytes[2 * i + 1]) / 32767.0;
+            return iq;
+        }
+
+        /// <summary>The RMS magnitude of interleaved I/Q; 0 for none.</summary>
+        public static double Rms(double[] iq) => iq.Length == 0 ? 0 : Math.Sqrt(iq.Sum(v => v * v) / (iq.Length / 2));
+    }
+
     #endregion
 }
