@@ -34,6 +34,9 @@ namespace Example
                 case "disconnect":
                     if (capture != null) capture.Disconnect(); else playback.Disconnect();
                     return "disconnected";
+                case "address":
+                    return string.Join(Environment.NewLine, new[] { instrument.AddressSetting, instrument.ReferenceModuleAddressSetting }.Where(x => x.Editor != null)
+                        .Select(x => x.Name + " = " + (x.Value = (string)x.Editor.EditValue(null, new AddressDropDown(), x.Value))));
                 case "ranges":
                     instrument.Driver.InitializeRanges(instrument);
                     return "ranges: " + string.Join(", ", instrument.SettingList.OfType<DoubleSetting>().Select(x => x.Name + "=" + x.Value.ToString(CultureInfo.InvariantCulture)));

@@ -22,8 +22,9 @@ namespace Example
        Example capture|playback ""<display name>"" [Setting=value | step ...]
 Settings are the model's properties (Address, Frequency, SampleRate, CaptureLength, RefPowerMode, Amplitude,
 SampleClock, RFOutputEnabled, ArbEnabled, ...) or its instrument model's (ReferenceModuleAddress, ...).
-Steps run in order: connect, ranges, couple, capture <file>, power, acp <offset:bandwidth,...>, capability <rate> <bw> <samples>,
-reference, play <file>, trig, et, remove, errors, options, action <name>, disconnect.";
+Steps run in order: address, connect, ranges, couple, capture <file>, power, acp <offset:bandwidth,...>,
+capability <rate> <bw> <samples>, reference, play <file>, trig, et, remove, errors, options, action <name>, disconnect.
+address opens the model's address editors as the property grid does; each takes the listed address named on the console.";
 
         public static int Main(string[] args)
         {

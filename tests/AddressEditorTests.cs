@@ -1,63 +1,43 @@
-using System;
-using System.Linq;
-using System.Windows.Forms;
-using System.Windows.Forms.Design;
+using System.Collections.Generic;
+using System.IO;
 using SignalStudio;
-using SignalStudio.PxiInstruments;
 using Xunit;
 
 namespace PxiInstruments.Tests
 {
     public class AddressEditorTests
     {
-        /// <summary>The property grid's drop-down service: records what the editor offers and picks the first.</summary>
-        private class DropDown : IWindowsFormsEditorService, IServiceProvider
+        /// <summary>Opens the model's address editors as the example's property grid does, answering with the addresses.</summary>
+        private static string Edit(ModelBase model, string answer)
         {
-            public string[] Offered = new string[0];
-
-            public object GetService(Type serviceType) => this;
-
-            public void DropDownControl(Control control)
-            {
-                var list = ((AddressDropDownControl)control).ListView;
-                Offered = list.Items.Cast<ListViewItem>().Select(x => x.Text).ToArray();
-                control.CreateControl();
-                if (list.Items.Count > 0)
-                    list.Items[0].Selected = true;
-            }
-
-            public void CloseDropDown()
-            {
-            }
-
-            public DialogResult ShowDialog(Form dialog) => DialogResult.None;
+            Example.Jobs.Instrument(model).Address = "old";
+            return Host.OnConsole(() => System.Console.WriteLine(Example.Jobs.Run(model, "address", new Queue<string>())), answer);
         }
 
-        [Theory]
-        [InlineData("AgM9391", "VSA1")]
-        [InlineData("AgM938x", null)]
-        public void PxiAddressEditorOffersTheModulesLogicalNames(string module, string offered)
+        [Fact]
+        public void PxiAddressEditorOffersTheModulesLogicalNamesFromTheConfigurationStore()
         {
-            System.IO.Directory.SetCurrentDirectory(Host.Folder);
-            var dropDown = new DropDown();
+            Directory.SetCurrentDirectory(Host.Folder);
 
-            var value = new PxiAddressEditor(module).EditValue(null, dropDown, "old");
+            Assert.Equal("listed: VSA2\nchoice: Address = VSA2\n", Edit(Host.Capture("M9393A PXIe VSA", ""), "VSA2"));
 
-            Assert.Equal(offered == null ? new string[0] : new[] { offered }, dropDown.Offered);
-            Assert.Equal(offered ?? "old", value);
+            Directory.SetCurrentDirectory(Directory.CreateDirectory(Path.Combine(Host.Folder, "no store")).FullName);
+            try
+            {
+                Assert.Equal("listed: \nchoice: Address = old\n", Edit(Host.Capture("M9391A PXIe VSA", ""), "VSA1"));
+            }
+            finally
+            {
+                Directory.SetCurrentDirectory(Host.Folder);
+            }
         }
 
-        [Theory]
-        [InlineData("M942XA", "PXI13::0-0.0::INSTR")]
-        [InlineData("M9300A", "PXI14::0-0.0::INSTR")]
-        public void PxiAddressEditor2OffersTheDiscoveredModules(string module, string offered)
+        [Fact]
+        public void PxiAddressEditor2OffersTheDiscoveredTransceiversAndReferenceModules()
         {
-            var dropDown = new DropDown();
+            var output = Edit(Host.Capture("M942XA VXT", ""), "PXI14::0-0.0::INSTR\nPXI14::0-0.0::INSTR");
 
-            var value = new PxiAddressEditor2(module).EditValue(null, dropDown, "old");
-
-            Assert.Equal(new[] { offered }, dropDown.Offered);
-            Assert.Equal(offered, value);
+            Assert.Equal("listed: PXI13::0-0.0::INSTR\nchoice: listed: PXI14::0-0.0::INSTR\nchoice: Address = old\nReferenceModuleAddress = PXI14::0-0.0::INSTR\n", output);
         }
     }
 }

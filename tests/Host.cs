@@ -57,13 +57,19 @@ namespace PxiInstruments.Tests
         {
             SynchronizationContext.SetSynchronizationContext(new SynchronizationContext());
             ((Caliburn.Micro.Screen)viewModel).Activate();
+            return OnConsole(() => viewModel.GetType().GetMethod(action).Invoke(viewModel, null), answer);
+        }
+
+        /// <summary>Runs an action with the console answering it; returns what it printed.</summary>
+        public static string OnConsole(Action action, string answer)
+        {
             var output = new StringWriter();
             Console.SetOut(output);
             Console.SetError(output);
             Console.SetIn(new StringReader(answer));
             try
             {
-                viewModel.GetType().GetMethod(action).Invoke(viewModel, null);
+                action();
             }
             finally
             {
