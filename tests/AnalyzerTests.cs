@@ -116,7 +116,7 @@ namespace PxiInstruments.Tests
 
         [Theory]
         [InlineData(M9391, M9391Address, -10)]
-        [InlineData(M9393, M9393Address, -7)]
+        [InlineData(M9393, M9393Address, -10)]
         [InlineData(Vxt, VxtAddress, -10)]
         public void CaptureReturnsTheIQOfTheModelsSettings(string model, string address, double level)
         {
@@ -164,7 +164,7 @@ namespace PxiInstruments.Tests
 
         [Theory]
         [InlineData(M9391, M9391Address, -10)]
-        [InlineData(M9393, M9393Address, -7)]
+        [InlineData(M9393, M9393Address, -10)]
         [InlineData(Vxt, VxtAddress, -10)]
         public void MeasuresPowerAndAcpWithinTheModulesLimits(string model, string address, double level)
         {
@@ -196,25 +196,28 @@ namespace PxiInstruments.Tests
             }
         }
 
-        [Theory]
-        [InlineData(M9391Address, "M9391A")]
-        [InlineData(M9393Address, "M9393A")]
-        public void M939XDrivesEitherAnalyzer(string address, string module)
+        [Fact]
+        public void M939XDrivesEitherAnalyzer()
         {
             var driver = Example.Program.Compose().GetExportedValues<Instrument>().OfType<M939X>().Single();
             driver.Log = new Log();
-            try
+            foreach (var (address, module) in new[] { ("VSA1", "M9391A"), ("VSA2", "M9393A") })
             {
-                driver.Connect(address);
-                var analyzer = (ISignalAnalyzer)driver;
-                analyzer.AutoRange(10e6, 1000);
+                try
+                {
+                    driver.Connect(address);
+                    var analyzer = (ISignalAnalyzer)driver;
+                    analyzer.AutoRange(10e6, 1000);
+                    dynamic power = analyzer.MeasureIQWaveformPower(10e6, 1e-4);
 
-                Assert.Contains(module, driver.HardwareResource.Identity);
-                Assert.Equal(1000, analyzer.Capture(1000).Length);
-            }
-            finally
-            {
-                driver.Close();
+                    Assert.Contains(module, driver.HardwareResource.Identity);
+                    Assert.Equal(-10, (double)power.average, 0);
+                    Assert.Equal(1000, analyzer.Capture(1000).Length);
+                }
+                finally
+                {
+                    driver.Close();
+                }
             }
         }
 

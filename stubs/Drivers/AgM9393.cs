@@ -421,7 +421,10 @@ namespace Agilent.AgM9393.Interop
         {
             if (Units != AgM9393IQUnitsEnum.AgM9393IQUnitsVolts)
                 throw new NotSupportedException("Only I/Q data in volts is simulated.");
+            // the M9393A's I/Q reads 3 dB below the M9391A's for the same signal: its callers scale it back by √2
             Data = analyzer.ReadIQData(StartSample, Samples);
+            for (int i = 0; i < Data.Length; i++)
+                Data[i] /= Math.Sqrt(2);
             Overload = analyzer.Overload;
         }
 

@@ -81,6 +81,7 @@ namespace SignalStudio.PxiInstruments
         {
             try
             {
+                agM9391 = null; agM9393 = null;
                 // first thing is check in IVI configuration store if has the relationship between PXI address and its driver session
                 //if so, specifies the initialized in the connection stage and connect the module
 
