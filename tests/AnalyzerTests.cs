@@ -32,6 +32,10 @@ namespace PxiInstruments.Tests
             {
                 Assert.True(capture.Connect());
                 Assert.Contains(identity, Analyzer(capture).Identity);
+                capture.Disconnect();
+                Assert.False(capture.IsConnected);
+                Assert.False(driver.IsConnected());
+                Assert.True(capture.Connect());
             }
             finally
             {
@@ -142,7 +146,7 @@ namespace PxiInstruments.Tests
         }
 
         [Fact]
-        public void CaptureMirrorsTheSpectrumWhenAsked()
+        public void CaptureMirrorsTheSpectrumWhenAskedAndRangesForAManualReferencePower()
         {
             var capture = Host.Capture(M9391, M9391Address);
             capture.MirrorSpectrumEnabled = true;
@@ -155,6 +159,9 @@ namespace PxiInstruments.Tests
                 var iq = waveformCapture.Output;
 
                 Assert.True(Math.Atan2(iq[1].Imaginary, iq[1].Real) < 0);
+                // ranged for -30 dBm, the -10 dBm test signal overloads the analyzer
+                capture.RefPower = -30;
+                Assert.Contains("Overload", Assert.ThrowsAny<Exception>(() => capture.CreateIQCapture().Run(capture.Build(null))).Message);
             }
             finally
             {
@@ -230,7 +237,8 @@ namespace PxiInstruments.Tests
             var name = "capture" + model.Substring(0, 4);
             try
             {
-                Host.Click(capture.CreateViewModel(), "CaptureToMatlab", name);
+                // a module that takes a second to initialize is connected before the capture
+                Host.Simulating(address, "init=1000", () => Host.Click(capture.CreateViewModel(), "CaptureToMatlab", name));
 
                 Assert.Equal(capture.CaptureLength, Host.Application.MatlabModel.GetComplexArray(name).Length);
             }

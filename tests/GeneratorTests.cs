@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using System.Threading;
 using SignalStudio;
 using SignalStudio.Engine;
 using SignalStudio.Hardware.Playback;
@@ -161,17 +160,19 @@ namespace PxiInstruments.Tests
         }
 
         [Theory]
-        [InlineData(M9381, M9381Address)]
-        [InlineData(Vxt, VxtAddress)]
-        public void CheckWaveformCapabilityRefusesWhatTheModuleCannotPlay(string model, string address)
+        [InlineData(M9381, M9381Address, "", 10e6)]
+        [InlineData(M9381, M9381Address, "options=1EA,F06", 10e6)]
+        [InlineData(M9381, M9381Address, "options=B04,B10", 100e6)]
+        [InlineData(Vxt, VxtAddress, "", 10e6)]
+        public void CheckWaveformCapabilityRefusesWhatTheModuleCannotPlay(string model, string address, string options, double sampleRate)
         {
             var playback = Host.Playback(model, address);
             var driver = Generator(playback).Driver;
             try
             {
-                playback.Connect();
+                Host.Simulating(address, options, () => playback.Connect());
 
-                driver.CheckWaveformCapability(new WaveformProfile { SampleRate = 10e6, WaveformBandwidth = 8e6, SampleLength = 1000 });
+                driver.CheckWaveformCapability(new WaveformProfile { SampleRate = sampleRate, WaveformBandwidth = 8e6, SampleLength = 1000 });
                 Assert.ThrowsAny<Exception>(() => driver.CheckWaveformCapability(new WaveformProfile { SampleRate = 500e6, WaveformBandwidth = 400e6, SampleLength = 1000 }));
             }
             finally
@@ -188,7 +189,11 @@ namespace PxiInstruments.Tests
             try
             {
                 playback.Connect();
-                var connection = Play(playback, Host.Tone("tone.csv", 0.5));
+                var connection = Play(playback, Host.Tone("first.csv", 0.5));
+                connection = Play(playback, Host.Tone("tone.csv", 0.5));
+                // the first waveform stays in the catalog beside the second
+                driver.SelectWaveform("first");
+                Assert.True(playback.Play(connection, 0.5));
                 playback.ArbEnabled = false;
                 playback.Trig();
                 playback.SetupForEt();
@@ -244,8 +249,6 @@ namespace PxiInstruments.Tests
             {
                 var viewModel = playback.CreateViewModel();
                 Assert.IsType<PxiPlaybackViewModel>(viewModel);
-                Host.Click(viewModel, "DownloadMatlabWaveform", "wave381");
-                Assert.True(SpinWait.SpinUntil(() => playback.IsConnected, 5000), "the first click connects");
                 Host.Click(viewModel, "DownloadMatlabWaveform", "wave381");
 
                 Assert.Equal("Keysight Technologies, M9381A, MY55100001, A.01.60", generator.Identity);

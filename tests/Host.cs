@@ -52,6 +52,22 @@ namespace PxiInstruments.Tests
             return model;
         }
 
+        /// <summary>Runs an action with these key=value fields added to one resource's line of the simulated system's description.</summary>
+        public static void Simulating(string resource, string fields, Action action)
+        {
+            var path = Path.Combine(Folder, "pxi-system.txt");
+            File.WriteAllLines(path, File.ReadAllLines(PxiSimulation.SimulatedSystem.Path).Select(line => line.StartsWith(resource + " ") ? line + " " + fields : line));
+            Environment.SetEnvironmentVariable(PxiSimulation.SimulatedSystem.Variable, path);
+            try
+            {
+                action();
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable(PxiSimulation.SimulatedSystem.Variable, null);
+            }
+        }
+
         /// <summary>Invokes a view model's action by name as a click does, answering its dialog; returns what it printed.</summary>
         public static string Click(object viewModel, string action, string answer = "")
         {

@@ -227,6 +227,11 @@ namespace SignalStudio.PxiInstruments
             return true;
         }
 
+        bool ISignalAnalyzer.AdjustRange(double Power, double papr)
+        {
+            return AdjustRange(Power, papr);
+        }
+
         Complex[] ISignalAnalyzer.Capture(int numberOfSamples)
         {
             Complex[] result = M942X.Capture(numberOfSamples);

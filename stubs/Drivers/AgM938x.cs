@@ -163,7 +163,7 @@ namespace Agilent.AgM938x.Interop
 
     public interface IAgM938xArbMemory
     {
-        void CheckAvailableMemory(ref long FreeBytes, ref long TotalBytes, ref long LargestFreeBlockBytes);
+        void CheckAvailableMemory(ref long FreeBytes, ref long TotalBytes, ref long FilesInCatalog);
     }
 
     public interface IAgM938xModulationImpairment
@@ -592,9 +592,9 @@ namespace Agilent.AgM938x.Interop
                     return;
                 }
                 RemoveArb(Name);
-                long free = 0, total = 0, largest = 0;
-                CheckAvailableMemory(ref free, ref total, ref largest);
-                if (iq.Length * 2 > largest)
+                long free = 0, total = 0, files = 0;
+                CheckAvailableMemory(ref free, ref total, ref files);
+                if (iq.Length * 2 > free)
                     throw new COMException("Not enough waveform memory for '" + Name + "'.", unchecked((int)0x80040E23));
 
                 long samples = iq.Length / 2;
@@ -610,12 +610,12 @@ namespace Agilent.AgM938x.Interop
                 };
             }
 
-            /// <summary>Waveform memory in bytes: free, total, and the largest waveform that fits (the free memory is one block).</summary>
-            public void CheckAvailableMemory(ref long FreeBytes, ref long TotalBytes, ref long LargestFreeBlockBytes)
+            /// <summary>Waveform memory in bytes, free and total, and the number of waveforms in the catalog.</summary>
+            public void CheckAvailableMemory(ref long FreeBytes, ref long TotalBytes, ref long FilesInCatalog)
             {
                 TotalBytes = Specifications.ArbMemoryBytes;
                 FreeBytes = TotalBytes - owner.Catalog.Values.Sum(w => w.Bytes);
-                LargestFreeBlockBytes = FreeBytes;
+                FilesInCatalog = owner.Catalog.Count;
             }
         }
 

@@ -606,7 +606,14 @@ namespace PxiSimulation
         public double PeakToAverage { get; set; }
         public double IFBandwidth { get; set; }
         public double SampleRate { get; set; }
-        public int Samples { get; set; }
+        private int samples;
+
+        /// <summary>Samples of an I/Q acquisition: a count that the acquisition memory cannot hold is refused.</summary>
+        public int Samples
+        {
+            get => samples;
+            set => samples = value >= 1 && value <= MaxSamples(32) ? value : throw new COMException("IQAcquisition.Samples " + value + " is out of range.", unchecked((int)0x80040204));
+        }
         public double ChannelFilterBandwidth { get; set; }
         public double PowerBandwidth { get; set; }
         public double PowerOffsetFrequency { get; set; }

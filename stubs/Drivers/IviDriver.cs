@@ -49,7 +49,9 @@ namespace PxiSimulation
 
         public void Initialize(string resourceName)
         {
-            Module = SimulatedSystem.Open(resourceName, models);
+            var module = SimulatedSystem.Open(resourceName, models);
+            System.Threading.Thread.Sleep(module.InitializeTime);
+            Module = module;
         }
 
         public void Close()

@@ -22,6 +22,7 @@ namespace PxiSimulation
         public int Slot => int.TryParse(this["slot"], out var slot) ? slot : 0;
         public string Options => this["options"];
         public double Level => double.TryParse(this["level"], System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out var level) ? level : -100;
+        public int InitializeTime => int.TryParse(this["init"], out var time) ? time : 0;
         public string ModelName => (Model + " " + this["desc"].Replace('_', ' ')).Trim();
         public IEnumerable<string> Names => this["names"].Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
 

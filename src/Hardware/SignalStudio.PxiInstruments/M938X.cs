@@ -111,7 +111,7 @@ namespace SignalStudio.PxiInstruments
                 dynamic dynamicVsg = agM938x;
                 dynamicVsg.Modulation3.IQ2.ArbMemory.CheckAvailableMemory(ref Catalog_freeMemory, ref Catalog_totalMemory, ref Catalog_fileInCatalog);
 
-                if (fs.Length > Catalog_fileInCatalog)
+                if (fs.Length > Catalog_freeMemory)
                 {
                     dynamicVsg.Modulation3.ClearCatalog();
                 }
@@ -707,24 +707,24 @@ namespace SignalStudio.PxiInstruments
         }
         public override void CheckWaveformCapability(WaveformProfile waveformProfile)
         {
-            double maxSampleclock = 0;
+            double maxSampleclock = 20.0e6;
             
             // B10, Enable arb generation up to 125 MHz instead of 65 MHz.
             // B16, The B16 option for the M9383A modulation bandwidth extension Enables arb generation up to 200 MHz instead of 125 MHz.
             // B04, Enables arb generation up to 50 MHz instead of 20 MHz.
             string options = hardwareResource.Options;
             string waveFormCapabilityError = "";
-            if (options.Contains("B04"))
+            if (options.Contains("B16"))
             {
-                maxSampleclock = 50.0e6;
+                maxSampleclock = 200.0e6;
             }
             else if (options.Contains("B10"))
             {
                 maxSampleclock = 125.0e6;
             }
-            else if (options.Contains("B16"))
+            else if (options.Contains("B04"))
             {
-                maxSampleclock = 200.0e6;
+                maxSampleclock = 50.0e6;
             }
             if (waveformProfile.SampleRate > maxSampleclock)            
             {

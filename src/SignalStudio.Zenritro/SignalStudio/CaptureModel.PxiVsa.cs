@@ -146,8 +146,7 @@ namespace SignalStudio.Hardware.Capture
 
             if (!Model.IsConnected)
             {
-                DoConnect();
-                Thread.Sleep(500);
+                ModelConnect();
             }
             return Model.IsConnected;
         }

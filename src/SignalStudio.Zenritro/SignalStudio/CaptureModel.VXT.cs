@@ -70,6 +70,7 @@ namespace SignalStudio
 
         public override void Disconnect(Connection connection=null)
         {
+            SignalAnalyzerModel.Driver.Close();
             SignalAnalyzerModel.IsConnected = false;
         }
 

@@ -48,6 +48,7 @@ namespace SignalStudio
 
         public override void Disconnect(Connection connection=null)
         {
+            this.SignalAnalyzerModel.Driver.Close();
             this.SignalAnalyzerModel.IsConnected = false;
         }
 

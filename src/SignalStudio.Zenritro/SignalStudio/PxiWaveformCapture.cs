@@ -10,6 +10,7 @@ namespace SignalStudio.PxiInstruments
         private readonly double triggerDelay;
         private readonly double sampleRate;
         private readonly AutoManual refPowerMode;
+        private readonly int refPower;
         private readonly int captureLength;
         private readonly bool mirrorSpectrumEnabled;
 
@@ -20,6 +21,7 @@ namespace SignalStudio.PxiInstruments
             this.triggerDelay = triggerDelay;
             this.sampleRate = sampleRate;
             this.refPowerMode = refPowerMode;
+            this.refPower = refPower;
             this.captureLength = captureLength;
             this.mirrorSpectrumEnabled = mirrorSpectrumEnabled;
         }
@@ -30,7 +32,7 @@ namespace SignalStudio.PxiInstruments
         }
 
         /// <summary>
-        /// Sets the analyzer up, auto-ranges it when the reference power mode is auto, and captures.
+        /// Sets the analyzer up, auto-ranges it when the reference power mode is auto, else ranges it for the reference power, and captures.
         /// </summary>
         public Complex[] Capture(ISignalAnalyzer analyzer)
         {
@@ -41,6 +43,8 @@ namespace SignalStudio.PxiInstruments
             analyzer.CaptureLength = this.captureLength;
             if (this.refPowerMode == AutoManual.Auto)
                 analyzer.AutoRange(this.sampleRate, this.captureLength);
+            else
+                analyzer.AdjustRange(this.refPower, 0);
 
             var data = analyzer.Capture(this.captureLength);
             if (this.mirrorSpectrumEnabled)

@@ -242,7 +242,7 @@ namespace SignalStudio.PxiInstruments
             
             double captureSampleTime = (double)numberOfSamples / sampleRate;
 
-            SetTriggerProperty(sampleRate, numberOfSamples);
+            SetTriggerProperty(sampleRate, captureSampleTime);
 
             dynamic result = MeasureIQWaveformPower(sampleRate, captureSampleTime);
 

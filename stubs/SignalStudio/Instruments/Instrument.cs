@@ -193,6 +193,8 @@ namespace SignalStudio
 
         bool AutoRange(double sampleRate, int numberOfSamples);
 
+        bool AdjustRange(double Power, double papr);
+
         Complex[] Capture(int numberOfSamples);
 
         object MeasureIQWaveformPower(double sampleRate, double measureTime);

@@ -154,8 +154,7 @@ namespace SignalStudio.Hardware.Capture
 
             if (!this.Model.IsConnected)
             {
-                this.DoConnect();
-                Thread.Sleep(500);
+                this.ModelConnect();
             }
 
             return this.Model.IsConnected;

@@ -216,7 +216,7 @@ namespace SignalStudio.PxiInstruments
         {
             double captureDuration = numberOfSamples / sampleRate;
 
-            SetTriggerProperty(sampleRate, numberOfSamples);
+            SetTriggerProperty(sampleRate, captureDuration);
 
             dynamic iqData = MeasureIQWaveformPower(sampleRate, captureDuration);
 

@@ -297,9 +297,9 @@ namespace SignalStudio.Hardware.Playback
         /// <returns>The value indicating whether it is connection is available.</returns>
         private bool CheckConnection()
         {
-            if (!Connected)
+            if (!Model.IsConnected)
             {
-                Connected = true;
+                ModelConnect();
             }
 
             return Model.IsConnected;
