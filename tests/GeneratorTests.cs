@@ -190,8 +190,9 @@ namespace PxiInstruments.Tests
             {
                 playback.Connect();
                 var connection = Play(playback, Host.Tone("first.csv", 0.5));
+                // a waveform downloads again, and stays in the catalog beside the next
+                Play(playback, Host.Tone("first.csv", 0.5));
                 connection = Play(playback, Host.Tone("tone.csv", 0.5));
-                // the first waveform stays in the catalog beside the second
                 driver.SelectWaveform("first");
                 Assert.True(playback.Play(connection, 0.5));
                 playback.ArbEnabled = false;

@@ -103,7 +103,7 @@ namespace SignalStudio.PxiInstruments
 
             try
             {
-                FileStream fs = File.Open(pcFileName, FileMode.Open, FileAccess.Read, FileShare.Read);
+                using FileStream fs = File.Open(pcFileName, FileMode.Open, FileAccess.Read, FileShare.Read);
 
                 agM938x.Modulation.Stop();
                 agM938x.Modulation.IQ.RemoveArb(instrumentFileName);
