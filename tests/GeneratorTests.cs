@@ -189,10 +189,10 @@ namespace PxiInstruments.Tests
             try
             {
                 playback.Connect();
-                var connection = Play(playback, Host.Tone("first.csv", 0.5));
+                Play(playback, Host.Tone("first.csv", 0.5));
                 // a waveform downloads again, and stays in the catalog beside the next
                 Play(playback, Host.Tone("first.csv", 0.5));
-                connection = Play(playback, Host.Tone("tone.csv", 0.5));
+                var connection = Play(playback, Host.Tone("tone.csv", 0.5));
                 driver.SelectWaveform("first");
                 Assert.True(playback.Play(connection, 0.5));
                 playback.ArbEnabled = false;
