@@ -7,11 +7,15 @@ namespace PxiInstruments.Tests
 {
     public class AddressEditorTests
     {
-        /// <summary>Opens the model's address editors as the example's property grid does, answering with the addresses.</summary>
+        /// <summary>
+        /// Opens the model's address editors as the example's property grid does, answering with the addresses;
+        /// leaves out the line that Mono's WinForms may print when Xlib refuses the locale modifiers.
+        /// </summary>
         private static string Edit(ModelBase model, string answer)
         {
             Example.Jobs.Instrument(model).Address = "old";
-            return Host.OnConsole(() => System.Console.WriteLine(Example.Jobs.Run(model, "address", new Queue<string>())), answer);
+            return Host.OnConsole(() => System.Console.WriteLine(Example.Jobs.Run(model, "address", new Queue<string>())), answer)
+                .Replace("Could not set X locale modifiers\n", "");
         }
 
         [Fact]
