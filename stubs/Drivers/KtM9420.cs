@@ -22,7 +22,7 @@ namespace Keysight.KtM9420.Interop
 
     #endregion
 
-    #region Interfaces (those that src/PxiInstruments/Interop.cs does not declare)
+    #region Interfaces (those that src/Interop/Keysight.KtM9420.Interop.cs does not declare)
 
     public interface IKtM9420
     {

@@ -3,7 +3,7 @@ using System.Windows.Controls;
 namespace SignalStudio.Hardware.Playback
 {
     /// <summary>
-    /// Interaction logic for PxiPlayback.xaml
+    /// Interaction logic for PxiPlaybackView.xaml
     /// </summary>
     public partial class PxiPlaybackView : UserControl
     {
