@@ -951,10 +951,10 @@ namespace SignalStudio.PxiInstruments
 
             
             agM9391.RF.Power = refRFPower;
-            double IFBW_max = 0;
             double IFBW_min = 0;
-            agM9391.RF.Limits.IFBandwidth(ref IFBW_max, ref IFBW_min);
-            agM9391.RF.IFBandwidth = IFBW_min;
+            double IFBW_max = 0;
+            agM9391.RF.Limits.IFBandwidth(ref IFBW_min, ref IFBW_max);
+            agM9391.RF.IFBandwidth = IFBW_max;
 
             agM9391.IQAcquisition.ChannelFilter.Shape = AgM9391ChannelFilterShapeEnum.AgM9391ChannelFilterShapeNone;
             agM9391.IQAcquisition.ChannelFilter.Bandwidth = sampleRate * 1.25;

@@ -170,40 +170,40 @@ namespace SignalStudio.PxiInstruments
         {
             if (!(model is SignalAnalyzerModel spectrumAnalyzerModel)) return;
 
-            double val1 = 0.0;
-            double val2 = 0.0;
+            double min = 0.0;
+            double max = 0.0;
             int numOfSamples = 0;
 
             try
             {
                 if (agM9393.Initialized)
                 {
-                    agM9393.RF.Limits.Frequency(AgM9393ConversionEnum.AgM9393ConversionAuto, ref val1, ref val2);
-                    this.Ranges.SetAndClip(spectrumAnalyzerModel.FrequencySetting,val1,val2);
+                    agM9393.RF.Limits.Frequency(AgM9393ConversionEnum.AgM9393ConversionAuto, ref min, ref max);
+                    this.Ranges.SetAndClip(spectrumAnalyzerModel.FrequencySetting,min,max);
 
-                    agM9393.IQAcquisition.Limits.SampleRate(ref val1, ref val2);
-                    this.Ranges.SetAndClip(spectrumAnalyzerModel.SampleRateSetting, val1, val2);
+                    agM9393.IQAcquisition.Limits.SampleRate(ref min, ref max);
+                    this.Ranges.SetAndClip(spectrumAnalyzerModel.SampleRateSetting, min, max);
 
-                    agM9393.IQAcquisition.Limits.OffsetFrequency(ref val1, ref val2);
-                    this.Ranges.SetAndClip(IQAcquisition_Limits_OffsetFrequency, val1, val2);
+                    agM9393.IQAcquisition.Limits.OffsetFrequency(ref min, ref max);
+                    this.Ranges.SetAndClip(IQAcquisition_Limits_OffsetFrequency, min, max);
 
                     agM9393.IQAcquisition.Limits.Samples(AgM9393SampleSizeEnum.AgM9393SampleSize64Bits, ref numOfSamples);
                     this.Ranges.SetAndClip(IQAcquisitionLimits_Samples, 1000, numOfSamples);
 
-                    agM9393.PowerAcquisition.Limits.Bandwidth(ref val1, ref val2);
-                    this.Ranges.SetAndClip(PowerAcquisitionLimits_BandWidth, val1, val2);
+                    agM9393.PowerAcquisition.Limits.Bandwidth(ref min, ref max);
+                    this.Ranges.SetAndClip(PowerAcquisitionLimits_BandWidth, min, max);
 
-                    agM9393.PowerAcquisition.Limits.OffsetFrequency(ref val1, ref val2);
-                    this.Ranges.SetAndClip(PowerAcquisitionLimits_OffsetFrequency, val1, val2);
+                    agM9393.PowerAcquisition.Limits.OffsetFrequency(ref min, ref max);
+                    this.Ranges.SetAndClip(PowerAcquisitionLimits_OffsetFrequency, min, max);
 
-                    agM9393.PowerAcquisition.Limits.Duration(ref val1, ref val2);
-                    this.Ranges.SetAndClip(PowerAcquisitionLimits_Duration, val1, val2);
+                    agM9393.PowerAcquisition.Limits.Duration(ref min, ref max);
+                    this.Ranges.SetAndClip(PowerAcquisitionLimits_Duration, min, max);
 
-                    agM9393.RF.Limits.IFBandwidth(ref val1, ref val2);
-                    this.Ranges.SetAndClip(RFLimits_IFBandwidth, val1, val2);
+                    agM9393.RF.Limits.IFBandwidth(ref min, ref max);
+                    this.Ranges.SetAndClip(RFLimits_IFBandwidth, min, max);
 
-                    agM9393.RF.Limits.Power(AgM9393PreamplifierModesEnum.AgM9393PreamplifierModesOff, ref val1, ref val2);
-                    this.Ranges.SetAndClip(RFLimits_Power, val1, val2);
+                    agM9393.RF.Limits.Power(AgM9393PreamplifierModesEnum.AgM9393PreamplifierModesOff, ref min, ref max);
+                    this.Ranges.SetAndClip(RFLimits_Power, min, max);
                 }
             }
             catch (Exception ex)
@@ -218,11 +218,11 @@ namespace SignalStudio.PxiInstruments
 
             SetTriggerProperty(sampleRate, captureDuration);
 
-            dynamic iqData = MeasureIQWaveformPower(sampleRate, captureDuration);
+            dynamic result = MeasureIQWaveformPower(sampleRate, captureDuration);
 
-            refLevelForIQMeasure = iqData.average;
+            refLevelForIQMeasure = result.average;
 
-            refPapr = iqData.papr;
+            refPapr = result.papr;
 
             AdjustRange(refLevelForIQMeasure, refPapr);
 
@@ -383,15 +383,15 @@ namespace SignalStudio.PxiInstruments
             //fix CR 7715. Always set preamp off. for M9391, if preamp is on, it would be very strange to get measuremt result
             agM9393.Modules.Downconverter.RFInput.PreamplifierMode = AgM9393PreamplifierModesEnum.AgM9393PreamplifierModesOff;
 
-            double val1 = 30;
-            double val2 = -100;
-            agM9393.RF.Limits.Power(AgM9393PreamplifierModesEnum.AgM9393PreamplifierModesOff, ref val2, ref val1);
-            agM9393.RF.Power = val1;
+            double refRFPower = 30;
+            double minRFpower = -100;
+            agM9393.RF.Limits.Power(AgM9393PreamplifierModesEnum.AgM9393PreamplifierModesOff, ref minRFpower, ref refRFPower);
+            agM9393.RF.Power = refRFPower;
 
-            double val3 = 0;
-            double val4 = 0;
-            agM9393.RF.Limits.IFBandwidth(ref val3, ref val4);
-            agM9393.RF.IFBandwidth = val4;
+            double IFBW_min = 0;
+            double IFBW_max = 0;
+            agM9393.RF.Limits.IFBandwidth(ref IFBW_min, ref IFBW_max);
+            agM9393.RF.IFBandwidth = IFBW_max;
             agM9393.IQAcquisition.ChannelFilter.Shape = AgM9393ChannelFilterShapeEnum.AgM9393ChannelFilterShapeNone;
             agM9393.IQAcquisition.ChannelFilter.Bandwidth = sampleRate * 1.25;
 
@@ -511,7 +511,7 @@ namespace SignalStudio.PxiInstruments
 
             var spanOffsets = offsets.ToArray();
             double spanFrequency = Math.Abs((spanOffsets[spanOffsets.Length - 1].Key + spanOffsets[spanOffsets.Length - 1].Value / 2) - (spanOffsets[0].Key - spanOffsets[0].Value / 2));
-            double[] traceData2 = null;
+            double[] traceOutput = null;
 
             refLevelForACPMeasure = refLevelForIQMeasure + REF_POWER_BUFFER;
 
@@ -579,12 +579,12 @@ namespace SignalStudio.PxiInstruments
 
 
                 TodBm(ref fftData);
-                traceData2 = fftData;
+                traceOutput = fftData;
                 span = spanFrequency;
                 rbw = span / (int)agM9393.FFTAcquisition.Length;
                 refPower = agM9393.RF.Power;
             }
-            traceData = traceData2;
+            traceData = traceOutput;
             Result = result;
         }
 
@@ -655,9 +655,9 @@ namespace SignalStudio.PxiInstruments
         }
         private double getGausFilterWeight(double freq, double bandwidth)
         {
-            double bfGf = 0.5 * bandwidth / Math.Sqrt(Math.Log(2.0) / (2.0 * Math.PI));
+            double sgm = 0.5 * bandwidth / Math.Sqrt(Math.Log(2.0) / (2.0 * Math.PI));
             double fAbs = Math.Abs(freq);
-            double weight = Math.Exp(-Math.PI * (fAbs / bfGf) * (fAbs / bfGf));
+            double weight = Math.Exp(-Math.PI * (fAbs / sgm) * (fAbs / sgm));
 
             return weight;
         }
@@ -948,7 +948,7 @@ namespace SignalStudio.PxiInstruments
 
                 this.Log.WriteLine( TraceLevel.Info,
                     "options " + instrumentOption + " are installed which only supporting IQ capture of signal with maxmial bandwidth: "  
-                    + (double)(maxValue / 1e+6) + " MHz");
+                    + (maxValue / 1e+6) + " MHz");
                 this.Log.WriteLine(TraceLevel.Info, logMessage );
 
                 throw new Exception("The IF bandwidth of M9393 PXI VSA is not enough to capture the IQ data of defined waveform");
@@ -978,7 +978,7 @@ namespace SignalStudio.PxiInstruments
                 }
 
                 this.Log.WriteLine(TraceLevel.Info, 
-                                       "Sample rate of this M9393 PXI VSA is " + (double)(maxValue / 1e+6) + " MHz");
+                                       "Sample rate of this M9393 PXI VSA is " + (maxValue / 1e+6) + " MHz");
                 throw new Exception("Sample rate of this waveform has been beyond the caplibility of PXI VSA");
             }
         }
@@ -1014,7 +1014,7 @@ namespace SignalStudio.PxiInstruments
                     acpPairsNumLimit = 0;
 
                     this.Log.WriteLine(TraceLevel.Info, 
-                                        "The maximial span which M9391 PXI VSA can support here is: " + (double)(max_span / 1e+6) + " MHz");
+                                        "The maximial span which M9391 PXI VSA can support here is: " + (max_span / 1e+6) + " MHz");
 
                     if ((max_span == 40e+006) && acprSpanAcquired <= 100e+006)
                     {
@@ -1031,13 +1031,13 @@ namespace SignalStudio.PxiInstruments
 
                     for (int i = 1; i <= (offsetKey.Length - 1 )/ 2; i++)
                     {
-                        dimOffsetCapability[i - 1] = (double)(firstAdjacentChannelBandwidth * i * 2 + acpSpan);
+                        dimOffsetCapability[i - 1] = firstAdjacentChannelBandwidth * i * 2 + acpSpan;
 
                         if (max_span > dimOffsetCapability[i - 1]) acpPairsNumLimit ++;
                     }
 
                     this.Log.WriteLine(TraceLevel.Info, "options " + instrumentOption + " are installed which only supporting ACP measurement of total span: " 
-                                                                           + (double)(max_span / 1e+6) + " MHz");
+                                                                           + (max_span / 1e+6) + " MHz");
                     this.Log.WriteLine(TraceLevel.Info, logMessage);
 
                     if (acpPairsNumLimit == 0)
