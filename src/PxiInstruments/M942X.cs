@@ -655,14 +655,14 @@ namespace SignalStudio.PxiInstruments
         {
             get
             {
-                double offset = 0, bandwidth = 0, sampleClock = 0;
+                double scaleFactor = 0, rmsValue = 0, sampleClock = 0;
                 try
                 {
                     Sem.WaitOne();
                     if (isConnected && !String.IsNullOrEmpty(CurrentPlayingFile))
                     {
-                        ktM9420.Source3.Modulation3.IQ.ArbInformation(CurrentPlayingFile, ref sampleClock, ref bandwidth, ref offset);
-                        temp = offset; ;
+                        ktM9420.Source3.Modulation3.IQ.ArbInformation(CurrentPlayingFile, ref sampleClock, ref rmsValue, ref scaleFactor);
+                        temp = scaleFactor; ;
                     }
                     else
                     {
@@ -681,11 +681,11 @@ namespace SignalStudio.PxiInstruments
                 try
                 {
                     Sem.WaitOne();
-                    double offset = 0, bandwidth = 0, sampleClock = 0;
+                    double scaleFactor = 0, rmsValue = 0, sampleClock = 0;
                     if (isConnected && !String.IsNullOrEmpty(CurrentPlayingFile))
                     {
-                        ktM9420.Source3.Modulation3.IQ.ArbInformation(CurrentPlayingFile, ref sampleClock, ref bandwidth, ref offset);
-                        ktM9420.Source3.Modulation3.IQ.EditArbInformation(CurrentPlayingFile, sampleClock, bandwidth, value);
+                        ktM9420.Source3.Modulation3.IQ.ArbInformation(CurrentPlayingFile, ref sampleClock, ref rmsValue, ref scaleFactor);
+                        ktM9420.Source3.Modulation3.IQ.EditArbInformation(CurrentPlayingFile, sampleClock, rmsValue, value);
                         ktM9420.Apply();
                     }
                     runtimeScaling = value;
@@ -704,13 +704,13 @@ namespace SignalStudio.PxiInstruments
         {
             get
             {
-                double offset = 0, bandwidth = 0, sampleClock = 0;
+                double scaleFactor = 0, rmsValue = 0, sampleClock = 0;
                 try
                 {
                     Sem.WaitOne();
                     if (isConnected && !String.IsNullOrEmpty(CurrentPlayingFile))
                     {
-                        ktM9420.Source3.Modulation3.IQ.ArbInformation(CurrentPlayingFile, ref sampleClock, ref bandwidth, ref offset);
+                        ktM9420.Source3.Modulation3.IQ.ArbInformation(CurrentPlayingFile, ref sampleClock, ref rmsValue, ref scaleFactor);
                         temp = sampleClock;
                     }
                     else
@@ -731,11 +731,11 @@ namespace SignalStudio.PxiInstruments
                 try
                 {
                     Sem.WaitOne();
-                    double offset = 0, bandwidth = 0, sampleClock = 0;
+                    double scaleFactor = 0, rmsValue = 0, sampleClock = 0;
                     if (isConnected && !String.IsNullOrEmpty(CurrentPlayingFile))
                     {
-                        ktM9420.Source3.Modulation3.IQ.ArbInformation(CurrentPlayingFile, ref sampleClock, ref bandwidth, ref offset);
-                        ktM9420.Source3.Modulation3.IQ.EditArbInformation(CurrentPlayingFile, value, bandwidth, offset);
+                        ktM9420.Source3.Modulation3.IQ.ArbInformation(CurrentPlayingFile, ref sampleClock, ref rmsValue, ref scaleFactor);
+                        ktM9420.Source3.Modulation3.IQ.EditArbInformation(CurrentPlayingFile, value, rmsValue, scaleFactor);
                         ktM9420.Apply();
                     }
                     M942X.sampleClock = value;
@@ -1003,19 +1003,19 @@ namespace SignalStudio.PxiInstruments
 
                 #region IQScaling
                 //IQ scale down (runtime scaling), sample clock -Ts and bandwidth
-                double bandwidth = 0, sampleClock = 0, offset = 0;
-                ktM9420.Source3.Modulation3.IQ.ArbInformation(CurrentPlayingFile, ref sampleClock, ref bandwidth, ref offset);
-                if (bandwidth < 0.1)
+                double rmsValue = 0, sampleClock = 0, scaleFactor = 0;
+                ktM9420.Source3.Modulation3.IQ.ArbInformation(CurrentPlayingFile, ref sampleClock, ref rmsValue, ref scaleFactor);
+                if (rmsValue < 0.1)
                 {
                     throw new Exception("Rms power of waveform is less than 0.1,need apply CFR to reduce PAPR firstly");
                 }
                 // the value of dynamic range(power, papr), vsg is 10 to 85; vsa is 12 to 100)
-                offset = vsgModel.RuntimeScaling * 0.01;
+                scaleFactor = vsgModel.RuntimeScaling * 0.01;
 
                 // the sample clock as defined by the Arbitrary File Header
                 sampleClock = vsgModel.SampleClock;
 
-                ktM9420.Source3.Modulation3.IQ.EditArbInformation(CurrentPlayingFile, sampleClock, bandwidth, offset);
+                ktM9420.Source3.Modulation3.IQ.EditArbInformation(CurrentPlayingFile, sampleClock, rmsValue, scaleFactor);
                 #endregion
 
 
@@ -1787,13 +1787,13 @@ namespace SignalStudio.PxiInstruments
 
                 KtM9420ChannelFilterShapeEnum FilterType = KtM9420ChannelFilterShapeEnum.KtM9420ChannelFilterShapeRectangular;
                 double alpha = 0.03;
-                double mainCarrierPower = 5000000;
+                double filtBw = 5000000;
 
                 // filter each channel of the FFT data and integrate its power
                 foreach (KeyValuePair<double, double> kvp in myOffsets)
                 {
-                    mainCarrierPower = kvp.Value / 1.1;
-                    acpPower = calcPowerFromFftData(kvp.Key, mainCarrierPower, (int)FilterType, alpha, ktM9420.Receiver2.RF2.Frequency, delta, fftData);
+                    filtBw = kvp.Value / 1.1;
+                    acpPower = calcPowerFromFftData(kvp.Key, filtBw, (int)FilterType, alpha, ktM9420.Receiver2.RF2.Frequency, delta, fftData);
                     Result2.Add(kvp.Key, acpPower);
                 }
 
