@@ -681,12 +681,12 @@ namespace SignalStudio.PxiInstruments
                 doc.Load(@"C:\ProgramData\IVI Foundation\IVI\IviConfigurationStore.xml");
                 System.Xml.XmlElement root = doc.DocumentElement;
                 System.Xml.XmlNodeList driverSessions = root.GetElementsByTagName("DriverSessions");
-                foreach (System.Xml.XmlNode root1 in driverSessions)
+                foreach (System.Xml.XmlNode driverSession in driverSessions)
                 {
-                    System.Xml.XmlNodeList iviDriverSession = ((System.Xml.XmlElement)root1).GetElementsByTagName("IviDriverSession");
-                    foreach (System.Xml.XmlNode Name in iviDriverSession)
+                    System.Xml.XmlNodeList iviDriverSessions = ((System.Xml.XmlElement)driverSession).GetElementsByTagName("IviDriverSession");
+                    foreach (System.Xml.XmlNode iviDriverSession in iviDriverSessions)
                     {
-                        foreach (System.Xml.XmlNode child in Name)
+                        foreach (System.Xml.XmlNode child in iviDriverSession)
                         {
                             if (child.Name == "Name") { IVI_DriverSession_Name = child.InnerText; }
                             if (child.Name == "DriverSetup") { IVI_DriverSession_DriverSetup = child.InnerText; }
