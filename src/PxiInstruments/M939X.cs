@@ -103,12 +103,12 @@ namespace SignalStudio.PxiInstruments
                      
                         if (IVI_DriverSession_DriverSetup.Contains("M9350"))
                         {
-                            agM9391 = new Agilent.AgM9391.Interop.AgM9391() as Agilent.AgM9391.Interop.AgM9391;
+                            agM9391 = new Agilent.AgM9391.Interop.AgM9391();
                             ConnectM9391(instrumentAddress);
                         }
                         else
                         {
-                            agM9393 = new Agilent.AgM9393.Interop.AgM9393() as Agilent.AgM9393.Interop.AgM9393;
+                            agM9393 = new Agilent.AgM9393.Interop.AgM9393();
                             ConnectM9393(instrumentAddress);
                         }
                     }
@@ -124,7 +124,7 @@ namespace SignalStudio.PxiInstruments
                         {
                             //connect the M9391 first
 
-                            agM9391 = new Agilent.AgM9391.Interop.AgM9391() as Agilent.AgM9391.Interop.AgM9391;
+                            agM9391 = new Agilent.AgM9391.Interop.AgM9391();
 
                             ConnectM9391(instrumentAddress);
                         }
@@ -135,7 +135,7 @@ namespace SignalStudio.PxiInstruments
 
                             try
                             {
-                                agM9393 = new Agilent.AgM9393.Interop.AgM9393() as Agilent.AgM9393.Interop.AgM9393;
+                                agM9393 = new Agilent.AgM9393.Interop.AgM9393();
 
                                 ConnectM9393(instrumentAddress);
                             }
@@ -1731,11 +1731,11 @@ namespace SignalStudio.PxiInstruments
             agM9391.Triggers.ExternalTrigger.Source = AgM9391TriggerEnum.AgM9391TriggerFrontPanelTrigger1;
 
             agM9391.Triggers.AcquisitionTrigger.TimeoutMode = AgM9391TriggerTimeoutModeEnum.AgM9391TriggerTimeoutModeTimeoutAbort;
-            agM9391.Triggers.AcquisitionTrigger.Timeout = (int)TriggerTimeOut;
+            agM9391.Triggers.AcquisitionTrigger.Timeout = TriggerTimeOut;
             agM9391.Triggers.ExternalTrigger.Level = 1.0;
             agM9391.Triggers.ExternalTrigger.Slope = AgM9391TriggerSlopeEnum.AgM9391TriggerSlopePositive;
 
-            agM9391.IQAcquisition.Samples = (int)numberOfSamples;
+            agM9391.IQAcquisition.Samples = numberOfSamples;
 
         }
 
@@ -1890,7 +1890,7 @@ namespace SignalStudio.PxiInstruments
             agM9393.Triggers.ExternalTrigger.Source = AgM9393TriggerEnum.AgM9393TriggerFrontPanelTrigger1;
 
             agM9393.Triggers.AcquisitionTrigger.TimeoutMode = AgM9393TriggerTimeoutModeEnum.AgM9393TriggerTimeoutModeTimeoutAbort;
-            agM9393.Triggers.AcquisitionTrigger.Timeout = (int)TriggerTimeOut;
+            agM9393.Triggers.AcquisitionTrigger.Timeout = TriggerTimeOut;
             agM9393.Triggers.ExternalTrigger.Level = 1.0;
             agM9393.Triggers.ExternalTrigger.Slope = AgM9393TriggerSlopeEnum.AgM9393TriggerSlopePositive;
 
