@@ -77,7 +77,7 @@ namespace SignalStudio
         public override WaveformCapture CreateIQCapture()
         {
             var m = this.SignalAnalyzerModel;
-            var wc = new PxiWaveformCapture(this.Ancestor<ApplicationBase>(), m.Frequency, m.TriggerSource, m.TriggerDelay, m.SampleRate, m.RefPowerMode, m.RefPower, (int)m.CaptureLength, m.MirrorSpectrumEnabled);
+            var wc = new PxiWaveformCapture(this.Ancestor<ApplicationBase>(), m.Frequency, m.TriggerSource, m.TriggerDelay, m.SampleRate, m.RefPowerMode, m.RefPower, m.CaptureLength, m.MirrorSpectrumEnabled);
             return wc;
         }
 

@@ -29,11 +29,11 @@ namespace SignalStudio.Hardware.Capture
         public SignalAnalyzerModel Model { get; private set; }
         public MatlabModel MatlabModel { get; private set; }
 
-        public PxiCaptureViewModel(InstrumentModel sgModel, MatlabModel matlabModel)
+        public PxiCaptureViewModel(InstrumentModel saModel, MatlabModel matlabModel)
         {
-            this.Model = sgModel as SignalAnalyzerModel;
+            this.Model = saModel as SignalAnalyzerModel;
             this.MatlabModel = matlabModel;
-            this.PropertyGridViewModel = new PropertyGridViewModel(sgModel.SortedSettings());
+            this.PropertyGridViewModel = new PropertyGridViewModel(saModel.SortedSettings());
             this.connected = Model.IsConnected;
         }
 
@@ -182,7 +182,6 @@ namespace SignalStudio.Hardware.Capture
                     var start = DateTime.Now;
                     this.ModelConnect();
 
-                    bool connected = Model.IsConnected;
                     var span = DateTime.Now - start;
                     if (span.Milliseconds < 200)
                         Thread.Sleep(200);
@@ -200,7 +199,7 @@ namespace SignalStudio.Hardware.Capture
                 Model.Driver.Connect(Model.Address);
                 if (Model.Driver.IsConnected())
                 {
-                    Model.Driver.InitializeRanges(Model as InstrumentModel);
+                    Model.Driver.InitializeRanges(Model);
                     Model.IsConnected = true;
                     Model.Identity = Model.Driver.HardwareResource.Identity;
                     Execute.OnUIThreadAsync(() =>

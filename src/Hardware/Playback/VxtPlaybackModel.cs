@@ -12,7 +12,7 @@ namespace SignalStudio.Hardware.Playback
         M942XVsg m9421Vsg;
         bool arbEnabled = true;
         bool burstShappingMasking;
-        double aAEnableSignalDutyCycle = 1.0;
+        double paEnableSignalDutyCycle = 1.0;
 
         /// <summary>
         /// The setting holding the SignalGeneratorModel.
@@ -51,12 +51,12 @@ namespace SignalStudio.Hardware.Playback
         {
             get
             {
-                return aAEnableSignalDutyCycle;
+                return paEnableSignalDutyCycle;
             }
 
             set
             {
-                aAEnableSignalDutyCycle = value;
+                paEnableSignalDutyCycle = value;
             }
         }
 
@@ -340,7 +340,7 @@ namespace SignalStudio.Hardware.Playback
         public override void UpdateModelToInstrument(Connection connection)
         {
             Instrument instrument = connection.SignalGenerator as Instrument;
-            (instrument as M942XVsg).PAEnableDutyCycle = aAEnableSignalDutyCycle;
+            (instrument as M942XVsg).PAEnableDutyCycle = paEnableSignalDutyCycle;
             (instrument as M942XVsg).BurstShappingMasking = burstShappingMasking;
             instrument.UpdateModelToInstrument(SignalGeneratorModel);
         }
@@ -361,8 +361,8 @@ namespace SignalStudio.Hardware.Playback
             {
                 driver.HardwareResource.UpdateConnection(driver);
             }
-            string hasExtOptions = driver.HardwareResource.ExtOptions;
-            return hasExtOptions;                        
+            string extOptions = driver.HardwareResource.ExtOptions;
+            return extOptions;                        
         }
         public class PxiDownloader : IQDownloader
         {
