@@ -170,10 +170,10 @@ namespace PxiInstruments.Tests
         }
 
         [Theory]
-        [InlineData(M9391, M9391Address, -10)]
-        [InlineData(M9393, M9393Address, -10)]
-        [InlineData(Vxt, VxtAddress, -10)]
-        public void MeasuresPowerAndAcpWithinTheModulesLimits(string model, string address, double level)
+        [InlineData(M9391, M9391Address, -10, 3)]
+        [InlineData(M9393, M9393Address, -10, 3)]
+        [InlineData(Vxt, VxtAddress, -10, 5)]
+        public void MeasuresPowerAndAcpWithinTheModulesLimits(string model, string address, double level, double powerBuffer)
         {
             var capture = Host.Capture(model, address);
             var driver = Analyzer(capture).Driver;
@@ -187,9 +187,14 @@ namespace PxiInstruments.Tests
                 double span = 0, rbw = 0, sweepTime = 0, refPower = 0;
                 var result = new Dictionary<double, double>();
                 double[] trace = null;
+                analyzer.AutoRange(10e6, 1000);
                 analyzer.CalculateACP(offsets, ref span, ref rbw, ref sweepTime, ref refPower, ref result, ref trace);
 
                 Assert.Equal(level, (double)power.average, 0);
+                // ranged for the measured level plus the receiver's power buffer, once
+                Assert.Equal(level + powerBuffer, refPower, 0);
+                if (driver is M9393 m9393)
+                    Assert.Equal(-10, m9393.MeasureACP(offsets)[0], 0);
                 Assert.Equal(-10, result[0], 0);
                 Assert.True(result[5e6] < -100 && result[-5e6] < -100);
                 Assert.Equal(1, driver.CheckAcpCapability(new AcpParameter { Offsets = offsets }));
@@ -208,6 +213,7 @@ namespace PxiInstruments.Tests
         {
             var driver = Example.Program.Compose().GetExportedValues<Instrument>().OfType<M939X>().Single();
             driver.Log = new Log();
+            Assert.Contains("no available signal analyzer", Assert.ThrowsAny<Exception>(() => driver.Frequency).Message);
             foreach (var (address, module) in new[] { ("VSA1", "M9391A"), ("VSA2", "M9393A") })
             {
                 try

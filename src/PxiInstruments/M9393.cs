@@ -448,7 +448,7 @@ namespace SignalStudio.PxiInstruments
             Dictionary<double, double> result = new Dictionary<double, double>();
 
             if (!CheckPXIInstance()) throw new Exception("PXI VSA has not been connected");
-            if (offsets.Count <= 3) throw new Exception("ACP setting at least has one 1 offset");
+            if (offsets.Count < 3) throw new Exception("ACP setting at least has one 1 offset");
 
             var spanOffsets = offsets.ToArray();
             double spanFrequency = Math.Abs((spanOffsets[spanOffsets.Length - 1].Key + spanOffsets[spanOffsets.Length - 1].Value / 2) - (spanOffsets[0].Key - spanOffsets[0].Value / 2));
@@ -517,7 +517,7 @@ namespace SignalStudio.PxiInstruments
 
             if (agM9393.Initialized)
             {
-                agM9393.RF.Power = refLevelForACPMeasure + REF_POWER_BUFFER;
+                agM9393.RF.Power = refLevelForACPMeasure;
                 agM9393.RF.Conversion = AgM9393ConversionEnum.AgM9393ConversionAuto;
                 double dummy = agM9393.RF.Frequency;
                 agM9393.RF.IFBandwidth = spanFrequency;

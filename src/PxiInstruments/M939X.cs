@@ -451,10 +451,14 @@ namespace SignalStudio.PxiInstruments
                     return agM9391.RF.Frequency;
                    
                 }
-                else
+                else if (agM9393 != null)
                 {
                     return agM9393.RF.Frequency;
                     
+                }
+                else
+                {
+                    throw new Exception("no available signal analyzer, please check");
                 }
            
             }
@@ -849,7 +853,7 @@ namespace SignalStudio.PxiInstruments
                 if (agM9393.Initialized)
                 {
 
-                    agM9393.RF.Power = refLevelForACPMeasure + REF_POWER_BUFFER ;
+                    agM9393.RF.Power = refLevelForACPMeasure;
 
                     agM9393.RF.Conversion = AgM9393ConversionEnum.AgM9393ConversionAuto;
 
