@@ -171,6 +171,10 @@ namespace PxiInstruments.Tests
             try
             {
                 Host.Simulating(address, options, () => playback.Connect());
+                // the widest sample clock option sets the range, as the view model does after connecting
+                Generator(playback).SampleClock = sampleRate;
+                driver.InitializeRanges(Generator(playback));
+                Assert.Equal(sampleRate, Generator(playback).SampleClock);
 
                 driver.CheckWaveformCapability(new WaveformProfile { SampleRate = sampleRate, WaveformBandwidth = 8e6, SampleLength = 1000 });
                 Assert.ThrowsAny<Exception>(() => driver.CheckWaveformCapability(new WaveformProfile { SampleRate = 500e6, WaveformBandwidth = 400e6, SampleLength = 1000 }));
@@ -188,6 +192,7 @@ namespace PxiInstruments.Tests
             var driver = (M938X)Generator(playback).Driver;
             try
             {
+                Assert.False(driver.CheckConnection());
                 playback.Connect();
                 Play(playback, Host.Tone("first.csv", 0.5));
                 // a waveform downloads again, and stays in the catalog beside the next

@@ -54,7 +54,7 @@ namespace SignalStudio.PxiInstruments
         }
         public override bool CheckConnection(String name = "", int timeoutInMS = -1)
         {
-            if (agM938x.Initialized)
+            if (agM938x != null && agM938x.Initialized)
             {
                 string model = agM938x.Identity.InstrumentModel;
                 if (model.ToUpper().Contains("M938"))
@@ -321,17 +321,17 @@ namespace SignalStudio.PxiInstruments
                 Ranges.SetAndClip(sgModel.AmplitudeSetting, min, max);
 
                 string options = agM938x.System.Options;
-                if (options.Contains("B04"))
+                if (options.Contains("B16"))
                 {
-                    Ranges.SetAndClip(sgModel.SampleClockSetting, 0, 50000000);
+                    Ranges.SetAndClip(sgModel.SampleClockSetting, 0, 200000000);
                 }
                 else if (options.Contains("B10"))
                 {
                     Ranges.SetAndClip(sgModel.SampleClockSetting, 0, 125000000);
                 }
-                else if (options.Contains("B16"))
+                else if (options.Contains("B04"))
                 {
-                    Ranges.SetAndClip(sgModel.SampleClockSetting, 0, 200000000);
+                    Ranges.SetAndClip(sgModel.SampleClockSetting, 0, 50000000);
                 }
             }
 
@@ -1229,9 +1229,9 @@ namespace SignalStudio.PxiInstruments
             {
                 ktMTrig.PXI9.SetRoute(SourceSegment, triggerLine, DestSegment, triggerLine);
             }
-            catch (Exception )
+            catch (Exception ex)
             {
-
+                throw new Exception("failed to route PXI trigger line " + triggerLine + ", " + ex.Message);
             }
         }
         void ResetChassis()
