@@ -44,9 +44,9 @@ namespace SignalStudio.PxiInstruments
         private static double refLevelForIQMeasure = 30;
         //Peak level for ACP measurment
         private static double refLevelForACPMeasure = 30;
-        //scratch values returned by the property getters
-        private static double temp = 0;
-        private static Boolean temp2 = false;
+        //scratch values returned by the property getters, one for each thread
+        [ThreadStatic] private static double temp;
+        [ThreadStatic] private static Boolean temp2;
         /// <summary>
         /// semapure
         /// </summary>
@@ -141,8 +141,11 @@ namespace SignalStudio.PxiInstruments
                 }
 
                 // VXT IVI driver version
+                rk.Close();
                 rk = hKLM.OpenSubKey(@"SOFTWARE\IVI");
                 string IviStandardRootDir = rk.GetValue("IviStandardRootDir").ToString(); ;
+                rk.Close();
+                hKLM.Close();
                 string driverPath = IviStandardRootDir + @"\Bin\KtM9420_64.dll";
                 string driverVersion = FileVersionInfo.GetVersionInfo(driverPath).ProductVersion;
                 Log.WriteLine(TraceLevel.Info, "VXT IVI Driver version: " + driverVersion);
@@ -260,6 +263,7 @@ namespace SignalStudio.PxiInstruments
             catch (Exception error)
             {
                 //If we failed to communicate with the instrument.
+                if (ktM9420.Initialized) ktM9420.Close();
                 hardwareResource.ClearData();
                 throw new Exception(error.Message);
             }
@@ -637,7 +641,7 @@ namespace SignalStudio.PxiInstruments
                     if (isConnected && agM9300.Initialized)
                     {
                         agM9300.ReferenceBase3.ExternalReferenceFrequency = value;
-                        ktM9420.Apply();
+                        agM9300.Apply();
                     }
                     externalReferenceFrequency = value;
                 }

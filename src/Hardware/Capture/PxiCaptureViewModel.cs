@@ -183,7 +183,7 @@ namespace SignalStudio.Hardware.Capture
                     this.ModelConnect();
 
                     var span = DateTime.Now - start;
-                    if (span.Milliseconds < 200)
+                    if (span.TotalMilliseconds < 200)
                         Thread.Sleep(200);
                 }).ContinueWith(task =>
                     {
